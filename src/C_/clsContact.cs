@@ -698,7 +698,7 @@ namespace Mobile_Sync
 
                 if (row.Table.Columns.Contains("IM"))
                 {
-                    _newContact.FileAs = row["IM"].ToString();
+                    _newContact.IMAddress = row["IM"].ToString();
                 }
 
                 if (row.Table.Columns.Contains("OfficeLocation"))
@@ -1159,7 +1159,7 @@ namespace Mobile_Sync
                 }
                 if (row.Table.Columns.Contains("IM"))
                 {
-                    _newContact.FileAs = row["IM"].ToString();
+                    _newContact.IMAddress = row["IM"].ToString();
                 }
 
                 if (row.Table.Columns.Contains("OfficeLocation"))

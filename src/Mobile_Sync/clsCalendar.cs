@@ -416,10 +416,8 @@ namespace Mobile_Sync
                                     }
                                     else
                                     {
-                                        if (clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + '\t' + "" + '\t' + row["action"].ToString()) == false)
-                                        {
-                                            clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + '\t' + "" + '\t' + row["action"].ToString());
-                                        }
+                                        clsGlobal.intDownCal++;
+                                        retAdd = addCalendar(row);
                                     }
                                 }
                                 else

@@ -5,12 +5,13 @@ using System.Text;
 using System.IO;
 using System.Data;
 using System.Web;
+using System.Configuration;
 
 namespace Mobile_Sync
 {
     class clsHTTP
     {
-        public const string urlPath = "http://www.devicepanel.example/panel/";
+        public static readonly string urlPath = ConfigurationManager.AppSettings["urlPath"] ?? "http://www.devicepanel.example/panel/";
 
         public string loginStatus = "";
 
@@ -22,7 +23,7 @@ namespace Mobile_Sync
             bool connectionMode = false;
             try
             {
-                httpUri = new Uri("http://www.google.com");
+                httpUri = new Uri(ConfigurationManager.AppSettings["connectionCheckUrl"] ?? "http://www.google.com");
                 httpRequest = System.Net.HttpWebRequest.Create(httpUri);
                 httpRequest.Timeout = 60000;
                 httpResponse = httpRequest.GetResponse();
@@ -53,7 +54,7 @@ namespace Mobile_Sync
                 _username = username;
                 _password = password;
                 string deviceID = clsUtility.getUniqueDeviceID();
-                string urlstring = "http://www.devicepanel.example/panel/login_pc.php?usr={0}&pwd={1}&device={2}&deviceid={3}&loggeduser={4}";
+                string urlstring = (ConfigurationManager.AppSettings["loginUrl"] ?? "http://www.devicepanel.example/panel/login_pc.php") + "?usr={0}&pwd={1}&device={2}&deviceid={3}&loggeduser={4}";
                 pageUri = new Uri(string.Format(urlstring, HttpUtility.UrlEncode(_username), HttpUtility.UrlEncode(_password),"PC", deviceID, Environment.UserName+"-PC"));
 
                 webRequest = (HttpWebRequest)HttpWebRequest.Create(pageUri);

@@ -244,7 +244,7 @@ namespace Mobile_Sync
     {
         private System.Xml.XmlDocument xmlDoc;
         private string strChild = null;
-        private string strXmlPath = "\\PC Sync\\summary.xml";
+        private string strXmlPath = "/PC Sync/summary.xml";
         public clsXML()
         {
             createLogXML();
