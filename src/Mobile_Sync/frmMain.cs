@@ -85,7 +85,6 @@ namespace Mobile_Sync
                 lblStatus.Text = clsGlobal.accountDetail + ": the sync stopped.";
             else
                 lblStatus.Text = status ? "The sync is complete." : "The sync failed.";
-            objProgress.isExit = true;
             objProgress.Close();
             btnSync.Enabled = true;
             loadSyncDates();
@@ -97,6 +96,7 @@ namespace Mobile_Sync
             {
                 syncThread.Abort();
             }
+            objProgress.Hide();
             clsGlobal.clear();
             lblStatus.Text = "The sync was cancelled.";
             btnSync.Enabled = true;

@@ -165,7 +165,11 @@ namespace DevicePanel
                         return "0_Invalid user name or password";
                     }
                     if (!account.Devices.ContainsKey(fields["deviceid"]))
-                        account.Devices[fields["deviceid"]] = (account.Devices.Count + 1).ToString();
+                    {
+                        string newMid = account.Devices[fields["deviceid"]] = (account.Devices.Count + 1).ToString();
+                        foreach (Record record in account.Records)
+                            account.Queue.Add(new Change { Tid = nextTid++, Record = record, Mid = newMid, Action = "1" });
+                    }
                     note = "usr=" + account.Name + " deviceid=" + fields["deviceid"] + " mid=" + account.Devices[fields["deviceid"]];
                     return "1_" + account.Uid + "_" + account.Devices[fields["deviceid"]];
                 case "ackdata.php":
@@ -186,7 +190,7 @@ namespace DevicePanel
                     foreach (string kind in new[] { "Contact", "Event", "Task", "Notes" })
                         account.Settings[kind + "log"] = (string)setting.Element(kind);
                     account.Settings["Datelog"] = (string)setting.Element("Date");
-                    note += " stored settings " + setting;
+                    note += " stored settings " + setting.ToString(SaveOptions.DisableFormatting);
                     return "1_SUCCESS";
                 case "downloaddata.php":
                     return download(account, mid, fields["Item"], ref note);
