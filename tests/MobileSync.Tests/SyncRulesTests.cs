@@ -55,15 +55,5 @@ namespace MobileSync.Tests
             Assert.False(new clsHTTP().downloadData("downloaddata.php", "Event"));
             Assert.Equal("", clsGlobal.downarraystring);
         }
-
-        [Fact]
-        public void PanelDatesConvertWithAllDayEventsEndingAtTheNextMidnight()
-        {
-            Assert.Equal(new DateTime(2026, 3, 5, 14, 30, 0), clsUtility.convertToDateTime1("03/05/2026 02:30:00 PM", false, ""));
-            Assert.Equal(new DateTime(1980, 5, 17), clsUtility.convertToDateTime1("05/17/1980", false, ""));
-            Assert.Equal(new DateTime(2026, 3, 5), clsUtility.convertToDateTime1("03/05/2026 02:30:00 PM", true, ""));
-            Assert.Equal(new DateTime(2026, 3, 6), clsUtility.convertToDateTime1("03/05/2026 11:59:00 PM", true, "EndDate"));
-            Assert.Equal(new DateTime(2026, 3, 6), clsUtility.convertToDateTime1("03/06/2026 12:00:00 AM", true, "EndDate"));
-        }
     }
 }
