@@ -75,7 +75,8 @@ namespace Mobile_Sync
                         else
                             root.Add(new XElement(field.Name, value is string[] ? string.Join("\t", (string[])value) : value));
                     }
-                    root.Save(file);
+                    root.Save(file + ".new");
+                    if (File.Exists(file)) File.Replace(file + ".new", file, null); else File.Move(file + ".new", file);
                 }
                 catch (Exception ex)
                 {

@@ -134,7 +134,8 @@ namespace Microsoft.Office.Interop.Outlook
             }
             Directory.CreateDirectory(_NameSpace.StoreFolder);
             new XDocument(new XElement("Items", items.Select(i =>
-                new XElement("Item", i.values.Select(v => new XElement(v.Key, v.Value)))))).Save(path);
+                new XElement("Item", i.values.Select(v => new XElement(v.Key, v.Value)))))).Save(path + ".new");
+            if (File.Exists(path)) File.Replace(path + ".new", path, null); else File.Move(path + ".new", path);
             stamp = File.GetLastWriteTimeUtc(path);
         }
 

@@ -1,8 +1,11 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using Mobile_Sync;
 using Xunit;
 using Outlook = Microsoft.Office.Interop.Outlook;
@@ -100,19 +103,39 @@ namespace MobileSync.Tests
         public void CancelStopsTheSyncAndSyncWorksAgain()
         {
             login();
+            string[] own = Enumerable.Range(1, 400).Select(i => "Own" + i).ToArray();
+            string[] phones = Enumerable.Range(1, 300).Select(i => "Phone" + i).ToArray();
+            Directory.CreateDirectory(Outlook._NameSpace.StoreFolder);
+            new XElement("Items", own.Select(n => new XElement("Item", new XElement("FirstName", n)))).Save(Path.Combine(Outlook._NameSpace.StoreFolder, "Contacts.xml"));
+            new Phone().Upload("uploadcontact.php", "<contacts>" + string.Concat(phones.Select(n => "<contact><FirstName>" + n + "</FirstName><mrid>" + n + "</mrid><action>0</action></contact>")) + "</contacts>");
             using (frmMain form = new frmMain())
             {
                 form.Show();
                 Button sync = control<Button>(form, "btnSync");
                 sync.PerformClick();
                 Assert.False(sync.Enabled);
+                Label stage = control<Label>(frmMain.objProgress, "lbltype");
+                Label number = control<Label>(frmMain.objProgress, "lblnumber");
+                int added = 0;
+                number.TextChanged += (s, e) => added += stage.Text == "Downloading Contact..." ? 1 : 0;
+                Stopwatch watch = Stopwatch.StartNew();
+                while (added < 40 && watch.Elapsed.TotalSeconds < 60)
+                    Application.DoEvents();
                 // what Cancel does once confirmed
                 frmMain.objProgress.isExit = true;
                 frmMain.objProgress.Close();
                 form.configureSync();
                 Assert.True(sync.Enabled);
                 Assert.Equal("The sync was cancelled.", control<Label>(form, "lblStatus").Text);
+                while (clsSetting.AddErrorList.Count == 0 && watch.Elapsed.TotalSeconds < 60)
+                    Application.DoEvents();
+                // the settings stay whole: the next start keeps the login
+                Assert.Equal("1", XElement.Load(Path.Combine(clsSetting.folder, "settings.xml")).Element("userid").Value);
+
                 Assert.Equal("The sync is complete.", syncFromMainWindow(form));
+                Assert.Empty(own.Concat(phones).Except(items<Outlook.ContactItem>(Outlook.OlDefaultFolders.olFolderContacts).Select(c => c.FirstName)));
+                Assert.Empty(clsSetting.AddErrorList);
+                Assert.StartsWith("Sync Failed ", Assert.Single(panel.Accounts[0].Updates));
             }
         }
 
