@@ -4,6 +4,8 @@ using System.Data;
 using System.Diagnostics;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Security;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
@@ -88,7 +90,8 @@ namespace Mobile_Sync
                             case "0":
                                 _newContact = (_outlookObj.Session).GetItemFromID(id, Type.Missing) as Outlook.ContactItem;
 
-                                if (_newContact.Birthday.ToString() == "1/1/4501 12:00:00 AM" ||
+                                if (_newContact.Birthday.Year == 4501 ||
+                                _newContact.Birthday.ToString() == "1/1/4501 12:00:00 AM" ||
                                 _newContact.Birthday.ToString() == "1/1/4501 12:00:00 PM" ||
                                 _newContact.Birthday.ToString() == "1/1/01 12:00:00 AM" ||
                                 _newContact.Birthday.ToString() == "1/1/01 12:00:00 PM" ||
@@ -100,13 +103,14 @@ namespace Mobile_Sync
                                 }
                                 else
                                 {
-                                    Bdate = _newContact.Birthday.ToString("MM/dd/yyyy");
+                                    Bdate = _newContact.Birthday.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
                                 }
 
-                                if (_newContact.Anniversary.ToString() == "1/1/4501 12:00:00 AM" ||
+                                if (_newContact.Anniversary.Year == 4501 ||
+                                _newContact.Anniversary.ToString() == "1/1/4501 12:00:00 AM" ||
                                 _newContact.Anniversary.ToString() == "1/1/4501 12:00:00 PM" ||
                                 _newContact.Anniversary.ToString() == "1/1/01 12:00:00 AM" ||
-                                _newContact.Anniversary.ToString("MM/dd/yyyy") == "1/1/01 12:00:00 PM" ||
+                                _newContact.Anniversary.ToString() == "1/1/01 12:00:00 PM" ||
                                 _newContact.Anniversary.ToString() == "1/01/01 12:00:00 AM" ||
                                 _newContact.Anniversary.ToString() == "1/01/01 12:00:00 PM" ||
                                 _newContact.Anniversary.ToString() == "01/01/01 00:00:00")
@@ -115,7 +119,7 @@ namespace Mobile_Sync
                                 }
                                 else
                                 {
-                                    Adate = _newContact.Anniversary.ToString("MM/dd/yyyy");
+                                    Adate = _newContact.Anniversary.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
                                 }
 
                                 sb.Append("<contact>");
@@ -231,7 +235,8 @@ namespace Mobile_Sync
                             //is modified
                             case "1":
                                 _newContact = (_outlookObj.Session).GetItemFromID(id, Type.Missing) as Outlook.ContactItem;
-                                if (_newContact.Birthday.ToString() == "1/1/4501 12:00:00 AM" ||
+                                if (_newContact.Birthday.Year == 4501 ||
+                                _newContact.Birthday.ToString() == "1/1/4501 12:00:00 AM" ||
                                 _newContact.Birthday.ToString() == "1/1/4501 12:00:00 PM" ||
                                 _newContact.Birthday.ToString() == "1/1/01 12:00:00 AM" ||
                                 _newContact.Birthday.ToString() == "1/1/01 12:00:00 PM" ||
@@ -243,13 +248,14 @@ namespace Mobile_Sync
                                 }
                                 else
                                 {
-                                    Bdate = _newContact.Birthday.ToString("MM/dd/yyyy");
+                                    Bdate = _newContact.Birthday.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
                                 }
 
-                                if (_newContact.Anniversary.ToString() == "1/1/4501 12:00:00 AM" ||
+                                if (_newContact.Anniversary.Year == 4501 ||
+                                _newContact.Anniversary.ToString() == "1/1/4501 12:00:00 AM" ||
                                 _newContact.Anniversary.ToString() == "1/1/4501 12:00:00 PM" ||
                                 _newContact.Anniversary.ToString() == "1/1/01 12:00:00 AM" ||
-                                _newContact.Anniversary.ToString("MM/dd/yyyy") == "1/1/01 12:00:00 PM" ||
+                                _newContact.Anniversary.ToString() == "1/1/01 12:00:00 PM" ||
                                 _newContact.Anniversary.ToString() == "1/01/01 12:00:00 AM" ||
                                 _newContact.Anniversary.ToString() == "1/01/01 12:00:00 PM" ||
                                 _newContact.Anniversary.ToString() == "01/01/01 00:00:00")
@@ -258,7 +264,7 @@ namespace Mobile_Sync
                                 }
                                 else
                                 {
-                                    Adate = _newContact.Anniversary.ToString("MM/dd/yyyy");
+                                    Adate = _newContact.Anniversary.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
                                 }
 
                                 sb.Append("<contact>");
@@ -438,6 +444,10 @@ namespace Mobile_Sync
                                             clsGlobal.intDownCon++;
                                             bool flag1 = addContact(row);
                                         }
+                                        else
+                                        {
+                                            clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + "\t" + "" + "\t" + row["action"].ToString());
+                                        }
                                     }
                                 }
                                 else
@@ -594,7 +604,7 @@ namespace Mobile_Sync
                 {
                     try
                     {
-                        Uri validUrl = new Uri(row["WebPage"].ToString());
+                        Uri validUrl = new Uri(row["WebPage"].ToString(), UriKind.RelativeOrAbsolute);
                         _newContact.WebPage = validUrl.ToString();
                     }
                     catch (System.Exception ex)
@@ -659,7 +669,7 @@ namespace Mobile_Sync
                 }
                 if (row.Table.Columns.Contains("WorkStreet"))
                 {
-                    _newContact.BusinessAddressStreet = row["WorkStreet"].ToString() + ", " + WorkExtra;
+                    _newContact.BusinessAddressStreet = row["WorkStreet"].ToString() + (WorkExtra != "" ? ", " + WorkExtra : "");
                 }
 
                 if (row.Table.Columns.Contains("HomeCountry"))
@@ -688,7 +698,7 @@ namespace Mobile_Sync
                 }
                 if (row.Table.Columns.Contains("HomeStreet"))
                 {
-                    _newContact.HomeAddressStreet = row["HomeStreet"].ToString() + ", " + HomeExtra;
+                    _newContact.HomeAddressStreet = row["HomeStreet"].ToString() + (HomeExtra != "" ? ", " + HomeExtra : "");
                 }
 
                 if (row.Table.Columns.Contains("Department"))
@@ -772,7 +782,7 @@ namespace Mobile_Sync
                     {
                         if (row["DOB"].ToString() == "")
                         {
-                            _newContact.Birthday = DateTime.Now;
+                            _newContact.Birthday = new DateTime(4501, 1, 1);
                         }
                         else
                         {
@@ -785,7 +795,7 @@ namespace Mobile_Sync
                     {
                         if (row["Anniversary"].ToString() == "")
                         {
-                            _newContact.Anniversary = DateTime.Now;
+                            _newContact.Anniversary = new DateTime(4501, 1, 1);
                         }
                         else
                         {
@@ -971,8 +981,8 @@ namespace Mobile_Sync
             _newContact.AssistantTelephoneNumber = "";
             _newContact.ManagerName = "";
             _newContact.CustomerID = "";
-            _newContact.Birthday = DateTime.Now;
-            _newContact.Anniversary = DateTime.Now;
+            _newContact.Birthday = new DateTime(4501, 1, 1);
+            _newContact.Anniversary = new DateTime(4501, 1, 1);
             _newContact.Spouse = "";
             _newContact.Children = "";
             _newContact.Suffix = "";
@@ -1057,7 +1067,7 @@ namespace Mobile_Sync
                 {
                     try
                     {
-                        Uri validUrl = new Uri(row["WebPage"].ToString());
+                        Uri validUrl = new Uri(row["WebPage"].ToString(), UriKind.RelativeOrAbsolute);
                         _newContact.WebPage = validUrl.ToString();
                     }
                     catch (System.Exception ex)
@@ -1122,7 +1132,7 @@ namespace Mobile_Sync
 
                 if (row.Table.Columns.Contains("WorkStreet"))
                 {
-                    _newContact.BusinessAddressStreet = row["WorkStreet"].ToString() + ", " + WorkExtra;
+                    _newContact.BusinessAddressStreet = row["WorkStreet"].ToString() + (WorkExtra != "" ? ", " + WorkExtra : "");
                 }
 
                 if (row.Table.Columns.Contains("HomeCountry"))
@@ -1151,7 +1161,7 @@ namespace Mobile_Sync
                 }
                 if (row.Table.Columns.Contains("HomeStreet"))
                 {
-                    _newContact.HomeAddressStreet = row["HomeStreet"].ToString() + ", " + HomeExtra;
+                    _newContact.HomeAddressStreet = row["HomeStreet"].ToString() + (HomeExtra != "" ? ", " + HomeExtra : "");
                 }
                 if (row.Table.Columns.Contains("Department"))
                 {
@@ -1233,7 +1243,7 @@ namespace Mobile_Sync
                     {
                         if (row["DOB"].ToString() == "")
                         {
-                            _newContact.Birthday = DateTime.Now;
+                            _newContact.Birthday = new DateTime(4501, 1, 1);
                         }
                         else
                         {
@@ -1246,7 +1256,7 @@ namespace Mobile_Sync
                     {
                         if (row["Anniversary"].ToString() == "")
                         {
-                            _newContact.Anniversary = DateTime.Now;
+                            _newContact.Anniversary = new DateTime(4501, 1, 1);
                         }
                         else
                         {
@@ -1342,7 +1352,7 @@ namespace Mobile_Sync
             System.Collections.ArrayList newAL = new System.Collections.ArrayList();
             try
             {
-                foreach (Outlook.ContactItem tempCIOS in _fldContact.Items)
+                foreach (Outlook.ContactItem tempCIOS in _fldContact.Items.OfType<Outlook.ContactItem>())
                 {
                     newAL.Add(tempCIOS.EntryID.ToLower());
                 }
@@ -1388,7 +1398,7 @@ namespace Mobile_Sync
 
             try
             {
-                foreach (Outlook.ContactItem tempCIOS in _fldContact.Items)
+                foreach (Outlook.ContactItem tempCIOS in _fldContact.Items.OfType<Outlook.ContactItem>())
                 {
                     tempOSAL.Add(tempCIOS.EntryID.ToLower());
                 }
@@ -1447,7 +1457,7 @@ namespace Mobile_Sync
             System.Collections.ArrayList newAL = new System.Collections.ArrayList();
             try
             {
-                foreach (Outlook.ContactItem tempCIOS in _fldContact.Items)
+                foreach (Outlook.ContactItem tempCIOS in _fldContact.Items.OfType<Outlook.ContactItem>())
                 {
                     newAL.Add(tempCIOS.EntryID.ToLower());
                 }

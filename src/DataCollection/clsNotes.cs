@@ -4,6 +4,7 @@ using System.Text;
 using Microsoft.Office;
 using Microsoft.Office.Interop;
 using System.Collections;
+using System.Globalization;
 using Microsoft.Office.Interop.Outlook;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
@@ -86,6 +87,8 @@ namespace Mobile_Sync
                     resultString = results[0];
                     txt = results[1];
 
+                    try
+                    {
                     switch (txt)
                     {
                         case "0":
@@ -97,7 +100,7 @@ namespace Mobile_Sync
                             }
                             else
                             {
-                                txt = _newNote.CreationTime.ToString("MM/dd/yyyy hh:mm:ss tt");
+                                txt = _newNote.CreationTime.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture);
    
                             }
      
@@ -120,7 +123,7 @@ namespace Mobile_Sync
                             }
                             else
                             {
-                                txt = _newNote.CreationTime.ToString("MM/dd/yyyy hh:mm:ss tt");
+                                txt = _newNote.CreationTime.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture);
    
                             }
 
@@ -133,7 +136,7 @@ namespace Mobile_Sync
                                 if(txt !=null)
                                  strXml.Append("<Date>" + txt + "</Date>");
                                 strXml.Append("<Mrid>" + resultString + "</Mrid>");
-                                strXml.Append("<Action>0</Action>");
+                                strXml.Append("<Action>1</Action>");
                                 strXml.Append("</Notes>");
      
 
@@ -141,6 +144,11 @@ namespace Mobile_Sync
 
 
 
+                    }
+                    }
+                    catch (System.Exception excep)
+                    {
+                        System.Diagnostics.Debug.WriteLine(excep.Message);
                     }
                     clsGlobal.intUpNotes ++;
                     currCount =currCount +1;    

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Data;
+using System.Globalization;
+using System.Linq;
+using System.Security;
 using Microsoft.Win32;
 using System.Collections;
 using System.Xml.XPath;
@@ -80,29 +83,31 @@ namespace Mobile_Sync
                     string entryID = data[0];
                     string action = data[1];
 
+                    try
+                    {
                     switch (action)
                     {
                         case clsUtility.OP_ADD:
                             _newTask = this._outlookObj.Session.GetItemFromID(entryID, null) as Microsoft.Office.Interop.Outlook.TaskItem;
 
-                            if (this._newTask.DueDate.ToString() != "1/1/4501 12:00:00 AM" && this._newTask.DueDate.ToString() != "1/1/4501 12:00:00 PM" &&
+                            if (this._newTask.DueDate.Year != 4501 && this._newTask.DueDate.ToString() != "1/1/4501 12:00:00 AM" && this._newTask.DueDate.ToString() != "1/1/4501 12:00:00 PM" &&
                                this._newTask.DueDate.ToString() != "1/1/01 12:00:00 AM" && this._newTask.DueDate.ToString() != "1/1/01 12:00:00 PM" &&
                                this._newTask.DueDate.ToString() != "1/01/01 12:00:00 AM" && this._newTask.DueDate.ToString() != "1/01/01 12:00:00 PM" &&
                                this._newTask.DueDate.ToString() != "1/1/4501 12:00:00 AM" && this._newTask.DueDate.ToString() != "01-01-4501 AM 12:00:00")
                             {
-                                dueDate = this._newTask.DueDate.ToString("MM/dd/yyyy hh:mm:ss tt");
+                                dueDate = this._newTask.DueDate.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture);
                             }
                             else
                             {
                                 dueDate = "";
                             }
 
-                            if (this._newTask.ReminderTime.ToString() != "1/1/4501 12:00:00 AM" && this._newTask.ReminderTime.ToString() != "1/1/4501 12:00:00 PM" &&
+                            if (this._newTask.ReminderTime.Year != 4501 && this._newTask.ReminderTime.ToString() != "1/1/4501 12:00:00 AM" && this._newTask.ReminderTime.ToString() != "1/1/4501 12:00:00 PM" &&
                                this._newTask.ReminderTime.ToString() != "1/1/01 12:00:00 AM" && this._newTask.ReminderTime.ToString() != "1/1/01 12:00:00 PM" &&
                                this._newTask.ReminderTime.ToString() != "1/01/01 12:00:00 AM" && this._newTask.ReminderTime.ToString() != "1/01/01 12:00:00 PM" &&
                                this._newTask.ReminderTime.ToString() != "1/1/4501 12:00:00 AM" && this._newTask.ReminderTime.ToString() != "01-01-4501 AM 12:00:00")
                             {
-                                remindTime = this._newTask.ReminderTime.ToString("MM/dd/yyyy hh:mm:ss tt");
+                                remindTime = this._newTask.ReminderTime.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture);
                             }
                             else
                             {
@@ -170,7 +175,7 @@ namespace Mobile_Sync
 
                             if (_newTask.Body != null)
                             {
-                                sbXMLResult.Append("<desc>" + this._newTask.Body.Replace("\r\n", "") + "</desc>");
+                                sbXMLResult.Append("<desc>" + SecurityElement.Escape(this._newTask.Body.Replace("\r\n", "")) + "</desc>");
                             }
                             if (dueDate != null)
                             {
@@ -186,7 +191,7 @@ namespace Mobile_Sync
                             }
                             if (_newTask.Subject != null)
                             {
-                                sbXMLResult.Append("<subject>" + this._newTask.Subject + "</subject>");
+                                sbXMLResult.Append("<subject>" + SecurityElement.Escape(this._newTask.Subject) + "</subject>");
                             }
                             if (Convert.ToInt32(_newTask.ReminderSet).ToString() != null)
                             {
@@ -198,7 +203,7 @@ namespace Mobile_Sync
                             }
                             if (_newTask.Categories != null)
                             {
-                                sbXMLResult.Append("<category>" + this._newTask.Categories + "</category>");
+                                sbXMLResult.Append("<category>" + SecurityElement.Escape(this._newTask.Categories) + "</category>");
                             }
                             if (sensivity.ToString() != null)
                             {
@@ -216,24 +221,24 @@ namespace Mobile_Sync
                         case clsUtility.OP_EDIT:
                             _newTask = this._outlookObj.Session.GetItemFromID(entryID, null) as Microsoft.Office.Interop.Outlook.TaskItem;
 
-                            if (this._newTask.DueDate.ToString() != "1/1/4501 12:00:00 AM" && this._newTask.DueDate.ToString() != "1/1/4501 12:00:00 PM" &&
+                            if (this._newTask.DueDate.Year != 4501 && this._newTask.DueDate.ToString() != "1/1/4501 12:00:00 AM" && this._newTask.DueDate.ToString() != "1/1/4501 12:00:00 PM" &&
                                this._newTask.DueDate.ToString() != "1/1/01 12:00:00 AM" && this._newTask.DueDate.ToString() != "1/1/01 12:00:00 PM" &&
                                this._newTask.DueDate.ToString() != "1/01/01 12:00:00 AM" && this._newTask.DueDate.ToString() != "1/01/01 12:00:00 PM" &&
                                this._newTask.DueDate.ToString() != "1/1/4501 12:00:00 AM" && this._newTask.DueDate.ToString() != "01-01-4501 AM 12:00:00")
                             {
-                                dueDate = this._newTask.DueDate.ToString("MM/dd/yyyy hh:mm:ss tt");
+                                dueDate = this._newTask.DueDate.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture);
                             }
                             else
                             {
                                 dueDate = "";
                             }
 
-                            if (this._newTask.ReminderTime.ToString() != "1/1/4501 12:00:00 AM" && this._newTask.ReminderTime.ToString() != "1/1/4501 12:00:00 PM" &&
+                            if (this._newTask.ReminderTime.Year != 4501 && this._newTask.ReminderTime.ToString() != "1/1/4501 12:00:00 AM" && this._newTask.ReminderTime.ToString() != "1/1/4501 12:00:00 PM" &&
                                this._newTask.ReminderTime.ToString() != "1/1/01 12:00:00 AM" && this._newTask.ReminderTime.ToString() != "1/1/01 12:00:00 PM" &&
                                this._newTask.ReminderTime.ToString() != "1/01/01 12:00:00 AM" && this._newTask.ReminderTime.ToString() != "1/01/01 12:00:00 PM" &&
                                this._newTask.ReminderTime.ToString() != "1/1/4501 12:00:00 AM" && this._newTask.ReminderTime.ToString() != "01-01-4501 AM 12:00:00")
                             {
-                                remindTime = this._newTask.ReminderTime.ToString("MM/dd/yyyy hh:mm:ss tt");
+                                remindTime = this._newTask.ReminderTime.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture);
                             }
                             else
                             {
@@ -301,7 +306,7 @@ namespace Mobile_Sync
 
                             if (_newTask.Body != null)
                             {
-                                sbXMLResult.Append("<desc>" + this._newTask.Body.Replace("\r\n", "") + "</desc>");
+                                sbXMLResult.Append("<desc>" + SecurityElement.Escape(this._newTask.Body.Replace("\r\n", "")) + "</desc>");
                             }
                             if (dueDate != null)
                             {
@@ -317,7 +322,7 @@ namespace Mobile_Sync
                             }
                             if (_newTask.Subject != null)
                             {
-                                sbXMLResult.Append("<subject>" + this._newTask.Subject + "</subject>");
+                                sbXMLResult.Append("<subject>" + SecurityElement.Escape(this._newTask.Subject) + "</subject>");
                             }
                             if (Convert.ToInt32(_newTask.ReminderSet).ToString() != null)
                             {
@@ -329,7 +334,7 @@ namespace Mobile_Sync
                             }
                             if (_newTask.Categories != null)
                             {
-                                sbXMLResult.Append("<category>" + this._newTask.Categories + "</category>");
+                                sbXMLResult.Append("<category>" + SecurityElement.Escape(this._newTask.Categories) + "</category>");
                             }
                             if (sensivity.ToString() != null)
                             {
@@ -352,6 +357,11 @@ namespace Mobile_Sync
                             break;
                         default:
                             break;
+                    }
+                    }
+                    catch (Exception eX)
+                    {
+                        System.Diagnostics.Debug.WriteLine(eX.Message);
                     }
 
                     clsGlobal.intUpTas++;
@@ -411,6 +421,10 @@ namespace Mobile_Sync
                                         {
                                             clsGlobal.intDownTas++;
                                             bool addBoolean = addTask(row);
+                                        }
+                                        else
+                                        {
+                                            clsSetting.PoomUploadAcknoledgeList.Add(row[clsUtility.XML_NODE_TID].ToString() + '\t' + "" + '\t' + row[clsUtility.XML_NODE_ACTION].ToString());
                                         }
                                     }
                                 }
@@ -523,7 +537,7 @@ namespace Mobile_Sync
 
             try
             {
-                foreach (Microsoft.Office.Interop.Outlook.TaskItem task in this._fldTask.Items)
+                foreach (Microsoft.Office.Interop.Outlook.TaskItem task in this._fldTask.Items.OfType<Microsoft.Office.Interop.Outlook.TaskItem>())
                 {
                     if (entryID.ToLower() == task.EntryID.ToLower())
                     {
@@ -555,8 +569,6 @@ namespace Mobile_Sync
             _newTask.ReminderTime = DateTime.Now;
             _newTask.Categories = "";
             _newTask.Sensitivity = Microsoft.Office.Interop.Outlook.OlSensitivity.olNormal;
-            
-            _newTask.Save();
         }
         /// <summary>
         /// modify the task
@@ -579,7 +591,6 @@ namespace Mobile_Sync
                
                 doBlank(row);
                 
-                _newTask = (Microsoft.Office.Interop.Outlook.TaskItem)this._outlookObj.Session.GetItemFromID(row["mrid"].ToString(), null);
 
                 if (row.Table.Columns.Contains(clsUtility.XML_NODE_TASK_BODY))
                 {
@@ -633,7 +644,7 @@ namespace Mobile_Sync
                 {
                     if (row[clsUtility.XML_NODE_TASK_DUEDATE].ToString() == "")
                     {
-                        _newTask.DueDate = DateTime.Now;
+                        _newTask.DueDate = new DateTime(4501, 1, 1);
                     }
                     else
                     {
@@ -646,7 +657,7 @@ namespace Mobile_Sync
                 {
                     if (row[clsUtility.XML_NODE_TASK_REMINDERTIME].ToString() == "")
                     {
-                        _newTask.ReminderTime = DateTime.Now;
+                        _newTask.ReminderTime = new DateTime(4501, 1, 1);
                     }
                     else
                     {
@@ -767,7 +778,7 @@ namespace Mobile_Sync
                 {
                     if (row[clsUtility.XML_NODE_TASK_DUEDATE].ToString() == "")
                     {
-                        _newTask.DueDate = DateTime.Now;
+                        _newTask.DueDate = new DateTime(4501, 1, 1);
                     }
                     else
                     {
@@ -780,7 +791,7 @@ namespace Mobile_Sync
                 {
                     if (row[clsUtility.XML_NODE_TASK_REMINDERTIME].ToString() == "")
                     {
-                        _newTask.ReminderTime = DateTime.Now;
+                        _newTask.ReminderTime = new DateTime(4501, 1, 1);
                     }
                     else
                     {
@@ -930,7 +941,7 @@ namespace Mobile_Sync
                     data = row.ToLower().Split('\t');
                     localList.Add(data[0].ToLower());
                 }
-                foreach (Microsoft.Office.Interop.Outlook.TaskItem task in this._fldTask.Items)
+                foreach (Microsoft.Office.Interop.Outlook.TaskItem task in this._fldTask.Items.OfType<Microsoft.Office.Interop.Outlook.TaskItem>())
                 {
                     InOutLookList.Add(task.EntryID.ToLower());
                 }
@@ -969,7 +980,7 @@ namespace Mobile_Sync
                     data = localData.ToLower().Split('\t');
                     localList.Add(data[0].ToLower());
                 }
-                foreach (Microsoft.Office.Interop.Outlook.TaskItem taskItem in _fldTask.Items)
+                foreach (Microsoft.Office.Interop.Outlook.TaskItem taskItem in _fldTask.Items.OfType<Microsoft.Office.Interop.Outlook.TaskItem>())
                 {
                     InOutlookList.Add(taskItem.EntryID.ToLower());
                 }
@@ -1010,7 +1021,7 @@ namespace Mobile_Sync
             {
                 //current id
                 
-                foreach (Microsoft.Office.Interop.Outlook.TaskItem appointment in this._fldTask.Items)
+                foreach (Microsoft.Office.Interop.Outlook.TaskItem appointment in this._fldTask.Items.OfType<Microsoft.Office.Interop.Outlook.TaskItem>())
                 {
                     InOutlookList.Add(appointment.EntryID.ToLower());
                 }

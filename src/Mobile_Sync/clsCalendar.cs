@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Diagnostics;
+using System.Globalization;
+using System.Security;
 using System.Text;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using System.Data;
@@ -228,6 +230,8 @@ namespace Mobile_Sync
                     String addEveentId = temp[0];
                     String addSituation = temp[1];
                     totalCount = clsSetting.CurrentCalendarList.Count;
+                    try
+                    {
                     switch (addSituation)
                     {
                         case "0": //Add
@@ -250,15 +254,15 @@ namespace Mobile_Sync
                             add_Edit_Delete_Sb.Append("<event>");
                             if (_newCalendar.Body != null)
                             {
-                                add_Edit_Delete_Sb.Append("<desc>" + _newCalendar.Body.Replace("\r\n", "").ToString() + "</desc>");
+                                add_Edit_Delete_Sb.Append("<desc>" + SecurityElement.Escape(_newCalendar.Body.Replace("\r\n", "").ToString()) + "</desc>");
                             }
                             if (_newCalendar.Start.ToString() != null)
                             {
-                                add_Edit_Delete_Sb.Append("<startdate>" + _newCalendar.Start.ToString("MM/dd/yyyy hh:mm:ss tt") + "</startdate>");
+                                add_Edit_Delete_Sb.Append("<startdate>" + _newCalendar.Start.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture) + "</startdate>");
                             }
                             if (_newCalendar.End.ToString() != null)
                             {
-                                add_Edit_Delete_Sb.Append("<enddate>" + _newCalendar.End.ToString("MM/dd/yyyy hh:mm:ss tt") + "</enddate>");
+                                add_Edit_Delete_Sb.Append("<enddate>" + _newCalendar.End.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture) + "</enddate>");
                             }
                             if (Convert.ToInt32(_newCalendar.AllDayEvent).ToString() != null)
                             {
@@ -266,15 +270,15 @@ namespace Mobile_Sync
                             }
                             if (_newCalendar.Categories != null)
                             {
-                                add_Edit_Delete_Sb.Append("<category>" + _newCalendar.Categories + "</category>");
+                                add_Edit_Delete_Sb.Append("<category>" + SecurityElement.Escape(_newCalendar.Categories) + "</category>");
                             }
                             if (_newCalendar.Location != null)
                             {
-                                add_Edit_Delete_Sb.Append("<location>" + _newCalendar.Location + "</location>");
+                                add_Edit_Delete_Sb.Append("<location>" + SecurityElement.Escape(_newCalendar.Location) + "</location>");
                             }
                             if (_newCalendar.Subject != null)
                             {
-                                add_Edit_Delete_Sb.Append("<subject>" + _newCalendar.Subject + "</subject>");
+                                add_Edit_Delete_Sb.Append("<subject>" + SecurityElement.Escape(_newCalendar.Subject) + "</subject>");
                             }
                             if (Convert.ToInt32(_newCalendar.ReminderSet).ToString() != null)
                             {
@@ -312,15 +316,15 @@ namespace Mobile_Sync
                             add_Edit_Delete_Sb.Append("<event>");
                             if (_newCalendar.Body != null)
                             {
-                                add_Edit_Delete_Sb.Append("<desc>" + _newCalendar.Body.Replace("\r\n", "").ToString() + "</desc>");
+                                add_Edit_Delete_Sb.Append("<desc>" + SecurityElement.Escape(_newCalendar.Body.Replace("\r\n", "").ToString()) + "</desc>");
                             }
                             if (_newCalendar.Start.ToString() != null)
                             {
-                                add_Edit_Delete_Sb.Append("<startdate>" + _newCalendar.Start.ToString("MM/dd/yyyy hh:mm:ss tt") + "</startdate>");
+                                add_Edit_Delete_Sb.Append("<startdate>" + _newCalendar.Start.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture) + "</startdate>");
                             }
                             if (_newCalendar.End.ToString() != null)
                             {
-                                add_Edit_Delete_Sb.Append("<enddate>" + _newCalendar.End.ToString("MM/dd/yyyy hh:mm:ss tt") + "</enddate>");
+                                add_Edit_Delete_Sb.Append("<enddate>" + _newCalendar.End.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture) + "</enddate>");
                             }
                             if (Convert.ToInt32(_newCalendar.AllDayEvent).ToString() != null)
                             {
@@ -328,15 +332,15 @@ namespace Mobile_Sync
                             }
                             if (_newCalendar.Categories != null)
                             {
-                                add_Edit_Delete_Sb.Append("<category>" + _newCalendar.Categories + "</category>");
+                                add_Edit_Delete_Sb.Append("<category>" + SecurityElement.Escape(_newCalendar.Categories) + "</category>");
                             }
                             if (_newCalendar.Location != null)
                             {
-                                add_Edit_Delete_Sb.Append("<location>" + _newCalendar.Location + "</location>");
+                                add_Edit_Delete_Sb.Append("<location>" + SecurityElement.Escape(_newCalendar.Location) + "</location>");
                             }
                             if (_newCalendar.Subject != null)
                             {
-                                add_Edit_Delete_Sb.Append("<subject>" + _newCalendar.Subject + "</subject>");
+                                add_Edit_Delete_Sb.Append("<subject>" + SecurityElement.Escape(_newCalendar.Subject) + "</subject>");
                             }
                             if (Convert.ToInt32(_newCalendar.ReminderSet).ToString() != null)
                             {
@@ -360,6 +364,11 @@ namespace Mobile_Sync
                             add_Edit_Delete_Sb.Append("<action>2</action>");
                             add_Edit_Delete_Sb.Append("</event>");
                             break;
+                    }
+                    }
+                    catch (Exception ex)
+                    {
+                        Debug.WriteLine(ex.Message);
                     }
                     clsGlobal.intUpCal++;
                     count++;
@@ -595,6 +604,7 @@ namespace Mobile_Sync
                         case "4":
                             _newCalendar.Sensitivity = Microsoft.Office.Interop.Outlook.OlSensitivity.olPersonal;
                             break;
+                        case "1":
                         case "5":
                             _newCalendar.Sensitivity = Microsoft.Office.Interop.Outlook.OlSensitivity.olPrivate;
                             break;
@@ -770,6 +780,7 @@ namespace Mobile_Sync
                             case "4":
                                 _newCalendar.Sensitivity = Microsoft.Office.Interop.Outlook.OlSensitivity.olPersonal;
                                 break;
+                            case "1":
                             case "5":
                                 _newCalendar.Sensitivity = Microsoft.Office.Interop.Outlook.OlSensitivity.olPrivate;
                                 break;

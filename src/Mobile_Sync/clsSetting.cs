@@ -87,7 +87,7 @@ namespace Mobile_Sync
 
         private static IEnumerable<FieldInfo> settingFields()
         {
-            return typeof(clsSetting).GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => !f.IsInitOnly);
+            return typeof(clsSetting).GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => !f.IsInitOnly && f.Name != "password");
         }
         #endregion
     }

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Windows.Forms;
 using System.Diagnostics;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Collections;
 
@@ -95,14 +96,15 @@ namespace Mobile_Sync
                    uploadNotes();
                }
                frmMain.objProgress.increaseProgress("Downloading Details...", 0, 0);
-               _objHttp.multiUploadDownload("downloadstatus.php", DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss tt"),"","","","","","","");
-               _objHttp.multiUploadDownload("lastsync.php", DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss tt"), "", "", "", "", "", "","");
+               _objHttp.multiUploadDownload("downloadstatus.php", DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture),"","","","","","","");
+               _objHttp.multiUploadDownload("lastsync.php", DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture), "", "", "", "", "", "","");
            }
            catch (Exception)
            {
-               clsSetting.AddErrorList.Add("Sync Failed###" + DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss tt"));
+               clsSetting.AddErrorList.Add("Sync Failed###" + DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture));
                clsSetting.Update();
                clsGlobal.syncStatus = "True";
+               status = false;
            }
            return status;
        }
@@ -116,12 +118,12 @@ namespace Mobile_Sync
                    string[] dateoptions = clsGlobal.downarraystring.Split('@');
                    string appdate = clsSetting.syncoptiondatetime;
                    if (clsSetting.syncoptiondatetime == "")
-                       appdate = DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss tt");
+                       appdate = DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss tt", CultureInfo.InvariantCulture);
 
                    webdate = dateoptions[1];
                    Logger.LogMessage("App Datetime=" + appdate);
                    Logger.LogMessage("Web Datetime=" + webdate);
-                   if (Convert.ToDateTime(webdate) < Convert.ToDateTime(appdate))
+                   if (Convert.ToDateTime(webdate, CultureInfo.InvariantCulture) < Convert.ToDateTime(appdate, CultureInfo.InvariantCulture))
                    {
                        //Local Date is greater than become the web datetime
 
@@ -148,7 +150,7 @@ namespace Mobile_Sync
                        Logger.LogMessage("Local Settings Applied "+status);
                        Logger.LogMessage("Uploaded Settings XML:"+strXMLBuff.ToString());
                    }
-                   else if (Convert.ToDateTime(webdate) > Convert.ToDateTime(appdate))
+                   else if (Convert.ToDateTime(webdate, CultureInfo.InvariantCulture) > Convert.ToDateTime(appdate, CultureInfo.InvariantCulture))
                    {
                        //Web Date is greater than become the Local datetime
                        Logger.LogMessage("Web Settings Applied= True");

@@ -36,6 +36,11 @@ namespace Mobile_Sync
         {
             if (!isExit)
             this.Hide();
+            else
+            {
+                if (disposing && components != null) components.Dispose();
+                base.Dispose(disposing);
+            }
         }
 
         private void InitializeComponent()

@@ -120,7 +120,7 @@ namespace DevicePanel
             string answer;
             lock (Accounts)
             {
-                answer = answerPage(page, form(context.Request.Url.Query.TrimStart('?') + "&" + body), out string note);
+                answer = answerPage(page, form(body), out string note);
                 Console.WriteLine(page + " " + note);
             }
             byte[] bytes = Encoding.UTF8.GetBytes(answer);
@@ -214,7 +214,7 @@ namespace DevicePanel
             return "1_SUCCESS";
         }
 
-        // Stores one uploaded record (action 0 add, 1 edit, 2 delete) and queues it for the other devices.
+        // Stores one uploaded record (action 0 adds a new one, 1 edits, 2 deletes) and queues it for the other devices.
         string store(Account account, string mid, string kind, XElement element)
         {
             string mrid = field(element, "mrid"), action = field(element, "action") ?? "0", linked;
@@ -226,7 +226,7 @@ namespace DevicePanel
             }
             else
             {
-                if (record == null)
+                if (record == null || action == "0")
                 {
                     record = new Record { Kind = kind };
                     record.Links[mid] = mrid;

@@ -94,10 +94,16 @@ namespace Microsoft.Office.Interop.Outlook
             return items.ToList().GetEnumerator();
         }
 
+        // A copy of the stored item: its changes reach the store only when it is saved.
         internal OutlookItem find(string entryID)
         {
             load();
-            return items.FirstOrDefault(i => string.Equals(i.EntryID, entryID, StringComparison.OrdinalIgnoreCase));
+            OutlookItem item = items.FirstOrDefault(i => string.Equals(i.EntryID, entryID, StringComparison.OrdinalIgnoreCase));
+            if (item == null) return null;
+            OutlookItem copy = OutlookItem.create(itemTypeOf(folderType));
+            foreach (KeyValuePair<string, string> value in item.values) copy.values[value.Key] = value.Value;
+            copy.folder = this;
+            return copy;
         }
 
         internal void load()

@@ -49,12 +49,16 @@ namespace MobileSync.Tests
         [Fact]
         public void ContactsThePhoneAddsEditsAndDeletesArriveInOutlookOnceInTwoWayMode()
         {
-            phone.Upload("uploadcontact.php", "<contacts><contact><FirstName>Bob</FirstName><IM>bob@im</IM><DOB>05/17/1980</DOB><mrid>p1</mrid><action>0</action></contact></contacts>");
+            phone.Upload("uploadcontact.php", "<contacts><contact><FirstName>Bob</FirstName><LastName>Müller</LastName><IM>bob@im</IM><DOB>05/17/1980</DOB><Anniversary></Anniversary>" +
+                "<HomeStreet>Main St</HomeStreet><mrid>p1</mrid><action>0</action></contact></contacts>");
             Assert.True(sync());
             Outlook.ContactItem contact = Assert.Single(items<Outlook.ContactItem>(Contacts));
             Assert.Equal("bob@im", contact.IMAddress);
             Assert.Equal("Bob", contact.FileAs);
+            Assert.Equal("Müller", contact.LastName);
+            Assert.Equal("Main St", contact.HomeAddressStreet);
             Assert.Equal(new DateTime(1980, 5, 17), contact.Birthday);
+            Assert.Equal(new DateTime(4501, 1, 1), contact.Anniversary);
             Assert.Empty(panel.Accounts[0].Queue);
             Assert.Empty(phone.Download("Contact"));
 
@@ -100,10 +104,10 @@ namespace MobileSync.Tests
             Assert.Equal("1", row.Element("sensitivity").Value);
             string phoneID = "p" + row.Element("tid").Value;
 
-            appointment.Location = "Main Street";
+            appointment.Location = "Main Street & 5th";
             appointment.Save();
             Assert.True(sync());
-            assertRow(Assert.Single(phone.Download("Event")), "1", phoneID, "location", "Main Street");
+            assertRow(Assert.Single(phone.Download("Event")), "1", phoneID, "location", "Main Street & 5th");
 
             appointment.Delete();
             Assert.True(sync());
@@ -143,13 +147,14 @@ namespace MobileSync.Tests
         {
             Outlook.TaskItem task = add<Outlook.TaskItem>(Tasks, Outlook.OlItemType.olTaskItem, t =>
             {
-                t.Subject = "Report";
+                t.Subject = "Report <draft> & slides";
                 t.DueDate = new DateTime(2026, 12, 20, 9, 0, 0);
                 t.Importance = Outlook.OlImportance.olImportanceHigh;
             });
             Assert.True(sync());
             XElement row = Assert.Single(phone.Download("Task"));
             assertRow(row, "1", null, "duedate", "12/20/2026 09:00:00 AM");
+            Assert.Equal("Report <draft> & slides", row.Element("subject").Value);
             Assert.Equal("High", row.Element("priority").Value);
             Assert.Equal("", row.Element("remindertime").Value);
             string phoneID = "p" + row.Element("tid").Value;
@@ -176,6 +181,11 @@ namespace MobileSync.Tests
             Assert.Equal(new DateTime(2026, 12, 22, 17, 0, 0), task.ReminderTime);
             Assert.Empty(panel.Accounts[0].Queue);
 
+            // an edit that can't be applied leaves the task as it was
+            phone.Upload("uploadtask.php", "<tasks><task><subject>Shop now</subject><duedate>22.12.2026</duedate><mrid>p1</mrid><action>1</action></task></tasks>");
+            Assert.True(sync());
+            Assert.Equal("milk", Assert.Single(items<Outlook.TaskItem>(Tasks)).Body);
+
             phone.Upload("uploadtask.php", "<tasks><task><subject>Shop</subject><status>Completed</status><completed>1</completed><mrid>p1</mrid><action>1</action></task></tasks>");
             Assert.True(sync());
             task = Assert.Single(items<Outlook.TaskItem>(Tasks));
@@ -186,6 +196,19 @@ namespace MobileSync.Tests
             phone.Upload("uploadtask.php", "<tasks><task><mrid>p1</mrid><action>2</action></task></tasks>");
             Assert.True(sync());
             Assert.Empty(items<Outlook.TaskItem>(Tasks));
+        }
+
+        [Fact]
+        public void AnItemGoneFromOutlookIsSkippedAndTheOthersUpload()
+        {
+            clsSetting.CurrentCalendarList.Add("GONE\t0");
+            clsSetting.CurrentNoteList.Add("GONE\t0");
+            add<Outlook.AppointmentItem>(Calendar, Outlook.OlItemType.olAppointmentItem, a => a.Subject = "Dentist");
+            add<Outlook.NoteItem>(Outlook.OlDefaultFolders.olFolderNotes, Outlook.OlItemType.olNoteItem, n => n.Subject = "Idea");
+            Assert.True(sync());
+            assertRow(Assert.Single(phone.Download("Event")), "1", null, "subject", "Dentist");
+            Assert.Single(panel.Accounts[0].Records, r => r.Kind == "Notes");
+            Assert.Empty(clsSetting.CurrentNoteList);
         }
 
         [Fact]

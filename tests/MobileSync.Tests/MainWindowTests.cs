@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -49,7 +50,18 @@ namespace MobileSync.Tests
                 Assert.Equal("1", clsSetting.userid);
                 Assert.Equal("1", clsSetting.mobileid);
                 Assert.Equal("secret", clsSetting.password);
+                Assert.DoesNotContain("secret", File.ReadAllText(Path.Combine(clsSetting.folder, "settings.xml")));
             }
+
+            // no answer, or an empty one, is no login
+            panel.Stop();
+            Assert.False(new clsHTTP().Login("demo", "secret"));
+            HttpListener empty = new HttpListener();
+            empty.Prefixes.Add(Prefix);
+            empty.Start();
+            empty.BeginGetContext(result => empty.EndGetContext(result).Response.Close(), null);
+            Assert.False(new clsHTTP().Login("demo", "secret"));
+            empty.Stop();
         }
 
         [Fact]
@@ -81,6 +93,10 @@ namespace MobileSync.Tests
                 control<Button>(form, "btnSummary").PerformClick();
                 // Items, uploaded, downloaded, before the sync, after it
                 Assert.Equal(new object[] { "Contact", "1", "1", "1", "2" }, contactRow);
+
+                // the summary window leaves the record free for the next sync
+                Assert.Equal("The sync is complete.", syncFromMainWindow(form));
+                Assert.Equal(2, XElement.Load(Path.Combine(clsSetting.folder, "summary.xml")).Elements("DateTime").Count());
             }
         }
 

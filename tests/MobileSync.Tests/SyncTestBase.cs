@@ -108,12 +108,12 @@ namespace MobileSync.Tests
     // The phone: a second device of the same account, talking to the panel directly.
     public class Phone
     {
-        readonly WebClient web = new WebClient();
+        readonly WebClient web = new WebClient { Encoding = System.Text.Encoding.UTF8 };
         readonly string uid, mid;
 
         public Phone()
         {
-            string[] answer = web.DownloadString(SyncTestBase.Prefix + "login_pc.php?usr=demo&pwd=secret&device=Phone&deviceid=phone&loggeduser=phone").Split('_');
+            string[] answer = post("login_pc.php", "usr=demo&pwd=secret&device=Phone&deviceid=phone&loggeduser=phone").Split('_');
             uid = answer[1];
             mid = answer[2];
         }

@@ -47,6 +47,8 @@ namespace Mobile_Sync
             HttpWebRequest webRequest = null;
             HttpWebResponse response = null;
             StreamReader reader = null;
+            Stream requestStream = null;
+            byte[] _encodedcontent;
             string content, _username,_password;
             string[] splitter;
             try
@@ -54,10 +56,17 @@ namespace Mobile_Sync
                 _username = username;
                 _password = password;
                 string deviceID = clsUtility.getUniqueDeviceID();
-                string urlstring = (ConfigurationManager.AppSettings["loginUrl"] ?? "http://www.devicepanel.example/panel/login_pc.php") + "?usr={0}&pwd={1}&device={2}&deviceid={3}&loggeduser={4}";
-                pageUri = new Uri(string.Format(urlstring, HttpUtility.UrlEncode(_username), HttpUtility.UrlEncode(_password),"PC", deviceID, Environment.UserName+"-PC"));
+                string urlstring = "usr={0}&pwd={1}&device={2}&deviceid={3}&loggeduser={4}";
+                pageUri = new Uri(ConfigurationManager.AppSettings["loginUrl"] ?? "http://www.devicepanel.example/panel/login_pc.php");
 
                 webRequest = (HttpWebRequest)HttpWebRequest.Create(pageUri);
+                webRequest.Method = "POST";
+                webRequest.ContentType = "application/x-www-form-urlencoded";
+                _encodedcontent = Encoding.UTF8.GetBytes(string.Format(urlstring, HttpUtility.UrlEncode(_username), HttpUtility.UrlEncode(_password), "PC", HttpUtility.UrlEncode(deviceID), HttpUtility.UrlEncode(Environment.UserName + "-PC")));
+                webRequest.ContentLength = _encodedcontent.Length;
+                requestStream = webRequest.GetRequestStream();
+                requestStream.Write(_encodedcontent, 0, _encodedcontent.Length);
+                requestStream.Close();
                 response = (HttpWebResponse)webRequest.GetResponse();
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
@@ -88,9 +97,10 @@ namespace Mobile_Sync
 
                 }
             }
-            catch (WebException ex)
+            catch (Exception ex)
             {
                 System.Diagnostics.Debug.WriteLine(ex.Message);
+                status = false;
                 if (response != null) response.Close();
                 if (webRequest != null) webRequest = null;
                 if (response != null) response = null;
@@ -263,14 +273,15 @@ namespace Mobile_Sync
                     str = null;
                     count = 0;
                     buf8 = new byte[1024];
+                    Decoder utf8 = Encoding.UTF8.GetDecoder();
+                    char[] chars = new char[1024];
                     do
                     {
                         count = receivestream.Read(buf8, 0, buf8.Length);
 
                         if (count != 0)
                         {
-                            str = Encoding.ASCII.GetString(buf8, 0, count);
-                            temp.Append(str);
+                            temp.Append(chars, 0, utf8.GetChars(buf8, 0, count, chars, 0));
                         }
                     } while (count > 0);
                 }

@@ -265,6 +265,7 @@ namespace Mobile_Sync
                         // Write the root element
                         writer.WriteStartElement("Root");
                         writer.Close();
+                        xmlDoc = new XmlDocument();
                         xmlDoc.Load(strpath);
                     }
                 }
@@ -314,6 +315,7 @@ namespace Mobile_Sync
                 }
             }
             catch (Exception ex) { Debug.WriteLine(ex.Message); }
+            reader.Close();
             return arrayLog;
 
         }
@@ -353,7 +355,7 @@ namespace Mobile_Sync
                 reader.Close();
                 arrayDate.Reverse();
             }
-            catch (Exception ex) { Debug.WriteLine(ex.Message); }
+            catch (Exception ex) { reader.Close(); Debug.WriteLine(ex.Message); }
             return arrayDate;
         }
         public void appendXml(string dt, int conCount, int calCount, int tasCount, int notCount)
