@@ -1,5 +1,6 @@
 // Stand-in for the web device panel (a server that can't be had here): a small working
-// replacement on HttpListener that answers every page Mobile Sync calls. It keeps the accounts'
+// replacement on HttpListener that answers every page Mobile Sync calls, taking each page's form
+// fields from the posted body (never from the address). It keeps the accounts'
 // data in memory: each device of an account gets its own mobile id, the records that a device
 // uploads are queued for the account's other devices until they acknowledge them.
 using System;

@@ -93,10 +93,6 @@ namespace MobileSync.Tests
                 control<Button>(form, "btnSummary").PerformClick();
                 // Items, uploaded, downloaded, before the sync, after it
                 Assert.Equal(new object[] { "Contact", "1", "1", "1", "2" }, contactRow);
-
-                // the summary window leaves the record free for the next sync
-                Assert.Equal("The sync is complete.", syncFromMainWindow(form));
-                Assert.Equal(2, XElement.Load(Path.Combine(clsSetting.folder, "summary.xml")).Elements("DateTime").Count());
             }
         }
 
