@@ -56,13 +56,13 @@ namespace Mobile_Sync
                 _username = username;
                 _password = password;
                 string deviceID = clsUtility.getUniqueDeviceID();
-                string urlstring = "usr={0}&pwd={1}&device={2}&deviceid={3}&loggeduser={4}";
+                string _postcontent = "usr={0}&pwd={1}&device={2}&deviceid={3}&loggeduser={4}";
                 pageUri = new Uri(ConfigurationManager.AppSettings["loginUrl"] ?? "http://www.devicepanel.example/panel/login_pc.php");
 
                 webRequest = (HttpWebRequest)HttpWebRequest.Create(pageUri);
                 webRequest.Method = "POST";
                 webRequest.ContentType = "application/x-www-form-urlencoded";
-                _encodedcontent = Encoding.UTF8.GetBytes(string.Format(urlstring, HttpUtility.UrlEncode(_username), HttpUtility.UrlEncode(_password), "PC", HttpUtility.UrlEncode(deviceID), HttpUtility.UrlEncode(Environment.UserName + "-PC")));
+                _encodedcontent = Encoding.UTF8.GetBytes(string.Format(_postcontent, HttpUtility.UrlEncode(_username), HttpUtility.UrlEncode(_password), "PC", HttpUtility.UrlEncode(deviceID), HttpUtility.UrlEncode(Environment.UserName + "-PC")));
                 webRequest.ContentLength = _encodedcontent.Length;
                 requestStream = webRequest.GetRequestStream();
                 requestStream.Write(_encodedcontent, 0, _encodedcontent.Length);
@@ -281,7 +281,8 @@ namespace Mobile_Sync
 
                         if (count != 0)
                         {
-                            temp.Append(chars, 0, utf8.GetChars(buf8, 0, count, chars, 0));
+                            str = new string(chars, 0, utf8.GetChars(buf8, 0, count, chars, 0));
+                            temp.Append(str);
                         }
                     } while (count > 0);
                 }
