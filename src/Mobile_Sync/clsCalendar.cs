@@ -85,7 +85,7 @@ namespace Mobile_Sync
                         if (clsSetting.LocalCalendarList.Contains(recEntryid + '\t' + hashCode) == false)
                         {
                             clsSetting.LocalCalendarList.Add(recEntryid + '\t' + hashCode);
-                            clsSetting.CurrentCalendarList.Add(recEntryid + '\t' + "0");
+                            clsSetting.CurrentCalendarList.Add(recEntryid + '\t' + clsUtility.OP_ADD);
                             clsSetting.Update();
                         }
                     }
@@ -123,9 +123,9 @@ namespace Mobile_Sync
                     {
                         recIndex.Add(exrec);
                         string delRec = entryHash[exrec].ToString();
-                        if (clsSetting.CurrentCalendarList.Contains(delRec + '\t' + "2") == false)
+                        if (clsSetting.CurrentCalendarList.Contains(delRec + '\t' + clsUtility.OP_DELETE) == false)
                         {
-                            clsSetting.CurrentCalendarList.Add(delRec + '\t' + "2");
+                            clsSetting.CurrentCalendarList.Add(delRec + '\t' + clsUtility.OP_DELETE);
                             clsSetting.Update();
                         }
                     }
@@ -178,9 +178,9 @@ namespace Mobile_Sync
                             deleteRec.Add(strrecHashValue);
                             addRec.Add(temp + '\t' + tempEntryId);
 
-                            if (clsSetting.CurrentCalendarList.Contains(temp + '\t' + "1") == false)
+                            if (clsSetting.CurrentCalendarList.Contains(temp + '\t' + clsUtility.OP_EDIT) == false)
                             {
-                                clsSetting.CurrentCalendarList.Add(temp + '\t' + "1");
+                                clsSetting.CurrentCalendarList.Add(temp + '\t' + clsUtility.OP_EDIT);
                             }
 
                         }
@@ -234,7 +234,7 @@ namespace Mobile_Sync
                     {
                     switch (addSituation)
                     {
-                        case "0": //Add
+                        case clsUtility.OP_ADD: //Add
                             _newCalendar = _outlookObj.Session.GetItemFromID(addEveentId, null) as Outlook.AppointmentItem;
                             switch (_newCalendar.Sensitivity)
                             {
@@ -296,7 +296,7 @@ namespace Mobile_Sync
                             add_Edit_Delete_Sb.Append("<action>0</action>");
                             add_Edit_Delete_Sb.Append("</event>");
                             break;
-                        case "1": //Edit
+                        case clsUtility.OP_EDIT: //Edit
                             _newCalendar = _outlookObj.Session.GetItemFromID(addEveentId, null) as Outlook.AppointmentItem;
                             switch (_newCalendar.Sensitivity)
                             {
@@ -358,7 +358,7 @@ namespace Mobile_Sync
                             add_Edit_Delete_Sb.Append("<action>1</action>");
                             add_Edit_Delete_Sb.Append("</event>");
                             break;
-                        case "2": //Delete
+                        case clsUtility.OP_DELETE: //Delete
                             add_Edit_Delete_Sb.Append("<event>");
                             add_Edit_Delete_Sb.Append("<mrid>" + addEveentId + "</mrid>");
                             add_Edit_Delete_Sb.Append("<action>2</action>");
@@ -416,7 +416,7 @@ namespace Mobile_Sync
 
                         switch (row["action"].ToString())
                         {
-                            case "1":
+                            case clsUtility.OP_EDIT:
                                 if (row.Table.Columns.Contains("mrid"))
                                 {
                                     if (row["mrid"].ToString() != "")
@@ -435,7 +435,7 @@ namespace Mobile_Sync
                                     retAdd = addCalendar(row);
                                 }
                                 break;
-                            case "2":
+                            case clsUtility.OP_DELETE:
                                 if (row.Table.Columns.Contains("mrid"))
                                 {
                                     if (row["mrid"].ToString() != "")
@@ -617,18 +617,18 @@ namespace Mobile_Sync
 
                 String hashCode = getHashString(_newCalendar.EntryID.ToString());
                 clsSetting.LocalCalendarList.Add(_newCalendar.EntryID.ToString().ToLower() + '\t' + hashCode);
-                if (clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + '\t' + _newCalendar.EntryID.ToString().ToLower() + '\t' + "0") == false)
+                if (clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + '\t' + _newCalendar.EntryID.ToString().ToLower() + '\t' + clsUtility.OP_ADD) == false)
                 {
-                    clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + '\t' + _newCalendar.EntryID.ToString().ToLower() + '\t' + "0");
+                    clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + '\t' + _newCalendar.EntryID.ToString().ToLower() + '\t' + clsUtility.OP_ADD);
                     clsSetting.Update();
                 }
             }
             catch (Exception e)
             {
                 statusBool = false;
-                if (clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + '\t' + "" + '\t' + "0") == false)
+                if (clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + '\t' + "" + '\t' + clsUtility.OP_ADD) == false)
                 {
-                    clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + '\t' + "" + '\t' + "0");
+                    clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + '\t' + "" + '\t' + clsUtility.OP_ADD);
                     clsSetting.Update();
                 }
             }

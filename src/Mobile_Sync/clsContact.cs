@@ -87,7 +87,7 @@ namespace Mobile_Sync
                         switch (flag)
                         {
                             //is added
-                            case "0":
+                            case clsUtility.OP_ADD:
                                 _newContact = (_outlookObj.Session).GetItemFromID(id, Type.Missing) as Outlook.ContactItem;
 
                                 if (_newContact.Birthday.Year == 4501 ||
@@ -233,7 +233,7 @@ namespace Mobile_Sync
                                 break;
 
                             //is modified
-                            case "1":
+                            case clsUtility.OP_EDIT:
                                 _newContact = (_outlookObj.Session).GetItemFromID(id, Type.Missing) as Outlook.ContactItem;
                                 if (_newContact.Birthday.Year == 4501 ||
                                 _newContact.Birthday.ToString() == "1/1/4501 12:00:00 AM" ||
@@ -378,7 +378,7 @@ namespace Mobile_Sync
                                 break;
 
                             //is deleted
-                            case "2":
+                            case clsUtility.OP_DELETE:
                                 sb.Append("<contact>");
                                 sb.Append("<mrid>" + xmlEscape(id) + "</mrid>");
                                 sb.Append("<action>2</action>");
@@ -430,7 +430,7 @@ namespace Mobile_Sync
                     {
                         switch (row["action"].ToString())
                         {
-                            case "1"://Update
+                            case clsUtility.OP_EDIT://Update
                                 if (row.Table.Columns.Contains("mrid"))
                                 {
                                     if (row["mrid"].ToString() != "")
@@ -463,9 +463,9 @@ namespace Mobile_Sync
                                     }
                                 }
                                 break;
-                            case "0"://Add
+                            case clsUtility.OP_ADD://Add
                                 break;
-                            case "2"://Delete
+                            case clsUtility.OP_DELETE://Delete
                                 if (row.Table.Columns.Contains("mrid"))
                                 {
                                     if (row["mrid"].ToString() != "")
@@ -848,18 +848,18 @@ namespace Mobile_Sync
                 string hash = getHashString(_newContact.EntryID.ToString());
                 clsSetting.LocalContactList.Add(_newContact.EntryID.ToString().ToLower() + "\t" + hash);
 
-                if (!clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + "\t" + _newContact.EntryID.ToString().ToLower() + "\t" + "0"))
+                if (!clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + "\t" + _newContact.EntryID.ToString().ToLower() + "\t" + clsUtility.OP_ADD))
                 {
-                    clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + "\t" + _newContact.EntryID.ToString().ToLower() + "\t" + "0");
+                    clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + "\t" + _newContact.EntryID.ToString().ToLower() + "\t" + clsUtility.OP_ADD);
                     clsSetting.Update();
                 }
             }//end try
             catch (System.Exception ex)
             {
                 returnvalue = false;
-                if (!clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + "\t" + "" + "\t" + "0"))
+                if (!clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + "\t" + "" + "\t" + clsUtility.OP_ADD))
                 {
-                    clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + "\t" + "" + "\t" + "0");
+                    clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + "\t" + "" + "\t" + clsUtility.OP_ADD);
                     clsSetting.Update();
                 }
             }//end catch
@@ -1376,7 +1376,7 @@ namespace Mobile_Sync
                         if (!clsSetting.LocalContactList.Contains(newEntryID + "\t" + newHash))
                         {
                             clsSetting.LocalContactList.Add(newEntryID + "\t" + newHash);
-                            clsSetting.CurrentContactList.Add(newEntryID + "\t" + "0");
+                            clsSetting.CurrentContactList.Add(newEntryID + "\t" + clsUtility.OP_ADD);
                             clsSetting.Update();
                         }
                     }
@@ -1417,9 +1417,9 @@ namespace Mobile_Sync
                         {
                             tempAL.Add(tempLA); //delete from local list
                             newArray.Add(currEntryID + "\t" + newHash); //add into local list
-                            if (!clsSetting.CurrentContactList.Contains(currEntryID + "\t" + "1")) //add into currentlist
+                            if (!clsSetting.CurrentContactList.Contains(currEntryID + "\t" + clsUtility.OP_EDIT)) //add into currentlist
                             {
-                                clsSetting.CurrentContactList.Add(currEntryID + "\t" + "1");
+                                clsSetting.CurrentContactList.Add(currEntryID + "\t" + clsUtility.OP_EDIT);
                             }
                         }
                     }//end if                            
@@ -1474,9 +1474,9 @@ namespace Mobile_Sync
                 {
                     if (!newAL.Contains(tempAL[i]))
                     {
-                        if (!clsSetting.CurrentContactList.Contains(tempAL[i].ToString() + "\t" + "2"))
+                        if (!clsSetting.CurrentContactList.Contains(tempAL[i].ToString() + "\t" + clsUtility.OP_DELETE))
                         {
-                            clsSetting.CurrentContactList.Add(tempAL[i].ToString() + "\t" + "2");
+                            clsSetting.CurrentContactList.Add(tempAL[i].ToString() + "\t" + clsUtility.OP_DELETE);
                             tempInt.Add(i);
                         }
                     }

@@ -91,7 +91,7 @@ namespace Mobile_Sync
                     {
                     switch (txt)
                     {
-                        case "0":
+                        case clsUtility.OP_ADD:
                             _newNote = _outlookObj.Session.GetItemFromID(resultString) as NoteItem;
                             if(_newNote.CreationTime.ToString() == "1/1/01 12:00:00 AM" || _newNote.CreationTime.ToString() == "1/1/01 12:00:00 PM" || _newNote.CreationTime.ToString() == "1/01/01 12:00:00 AM" || _newNote.CreationTime.ToString() == "1/01/01 12:00:00 PM" || _newNote.CreationTime.ToString() == "1/1/4501 12:00:00 AM" || _newNote.CreationTime.ToString() =="01-01-4501 AM 12:00:00")
 
@@ -115,7 +115,7 @@ namespace Mobile_Sync
                             strXml.Append("<Action>0</Action>");
                             strXml.Append("</Notes>");
                             break;
-                        case "1":
+                        case clsUtility.OP_EDIT:
                             _newNote = _outlookObj.Session.GetItemFromID(resultString) as NoteItem;
                             if(_newNote.CreationTime.ToString() == "1/1/01 12:00:00 AM" || _newNote.CreationTime.ToString() == "1/1/01 12:00:00 PM" || _newNote.CreationTime.ToString() == "1/01/01 12:00:00 AM" || _newNote.CreationTime.ToString() == "1/01/01 12:00:00 PM" || _newNote.CreationTime.ToString() == "1/1/4501 12:00:00 AM" || _newNote.CreationTime.ToString() == "01-01-4501 AM 12:00:00")
                             {
@@ -224,7 +224,7 @@ namespace Mobile_Sync
                             if (!clsSetting.LocalNoteList.Contains(entryID + '\t' + hashCode))
                             {
                                 clsSetting.LocalNoteList.Add(entryID + '\t' + hashCode);
-                                clsSetting.CurrentNoteList.Add(entryID + '\t' + "0");
+                                clsSetting.CurrentNoteList.Add(entryID + '\t' + clsUtility.OP_ADD);
                                 clsSetting.Update();
                             }
                         }
@@ -281,9 +281,9 @@ namespace Mobile_Sync
                                 flsRemove.Add(str);
                                 flsAdd.Add(entryID + '\t' + code);
 
-                                if (!(clsSetting.CurrentNoteList.Contains(entryID + '\t' + "1")))
+                                if (!(clsSetting.CurrentNoteList.Contains(entryID + '\t' + clsUtility.OP_EDIT)))
                                 {
-                                    clsSetting.CurrentNoteList.Add(entryID + '\t' + "1");
+                                    clsSetting.CurrentNoteList.Add(entryID + '\t' + clsUtility.OP_EDIT);
                                 }
                             }
                         }

@@ -407,7 +407,7 @@ namespace Mobile_Sync
                     {
                         switch (row[clsUtility.XML_NODE_ACTION].ToString())
                         {
-                            case "1":
+                            case clsUtility.OP_EDIT:
                                 // edit
                                 if (row.Table.Columns.Contains("mrid"))
                                 {
@@ -441,7 +441,7 @@ namespace Mobile_Sync
                                     }
                                 }
                                 break;
-                            case "2":
+                            case clsUtility.OP_DELETE:
                                 //delete
                                 if (row.Table.Columns.Contains("mrid"))
                                 {
