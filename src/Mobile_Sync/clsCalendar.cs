@@ -75,7 +75,7 @@ namespace Mobile_Sync
                 }
                 foreach (Outlook.AppointmentItem item in _fldCalendar.Items)
                 {
-                    eventid.Add(item.EntryID.ToString().ToLower());
+                    eventid.Add(item.EntryID.ToLower());
                 }
                 foreach (String recEntryid in eventid)
                 {
@@ -113,7 +113,7 @@ namespace Mobile_Sync
                 }
                 foreach (Outlook.AppointmentItem item in _fldCalendar.Items)
                 {
-                    eventid.Add(item.EntryID.ToString().ToLower());
+                    eventid.Add(item.EntryID.ToLower());
                 }
 
 
@@ -160,7 +160,7 @@ namespace Mobile_Sync
                 }
                 foreach (Outlook.AppointmentItem item in _fldCalendar.Items)
                 {
-                    eventid.Add(item.EntryID.ToString().ToLower());
+                    eventid.Add(item.EntryID.ToLower());
                 }
 
 
@@ -254,7 +254,7 @@ namespace Mobile_Sync
                             add_Edit_Delete_Sb.Append("<event>");
                             if (_newCalendar.Body != null)
                             {
-                                add_Edit_Delete_Sb.Append("<desc>" + SecurityElement.Escape(_newCalendar.Body.Replace("\r\n", "").ToString()) + "</desc>");
+                                add_Edit_Delete_Sb.Append("<desc>" + SecurityElement.Escape(_newCalendar.Body.Replace("\r\n", "")) + "</desc>");
                             }
                             if (_newCalendar.Start.ToString() != null)
                             {
@@ -316,7 +316,7 @@ namespace Mobile_Sync
                             add_Edit_Delete_Sb.Append("<event>");
                             if (_newCalendar.Body != null)
                             {
-                                add_Edit_Delete_Sb.Append("<desc>" + SecurityElement.Escape(_newCalendar.Body.Replace("\r\n", "").ToString()) + "</desc>");
+                                add_Edit_Delete_Sb.Append("<desc>" + SecurityElement.Escape(_newCalendar.Body.Replace("\r\n", "")) + "</desc>");
                             }
                             if (_newCalendar.Start.ToString() != null)
                             {
@@ -408,7 +408,6 @@ namespace Mobile_Sync
                 DataSet retds = xml.ConvertXMLToDataSet(strXMLArray);
                 DataTable addDatarow = retds.Tables["event"];
                 totalCount = addDatarow.Rows.Count;
-                bool retAdd, retEdit, retDelete;
                 foreach (DataRow row in addDatarow.Rows)
                 {
                     try
@@ -421,18 +420,18 @@ namespace Mobile_Sync
                                 {
                                     if (row["mrid"].ToString() != "")
                                     {
-                                        retEdit = updateCalendar(row);
+                                        updateCalendar(row);
                                     }
                                     else
                                     {
                                         clsGlobal.intDownCal++;
-                                        retAdd = addCalendar(row);
+                                        addCalendar(row);
                                     }
                                 }
                                 else
                                 {
                                     clsGlobal.intDownCal++;
-                                    retAdd = addCalendar(row);
+                                    addCalendar(row);
                                 }
                                 break;
                             case clsUtility.OP_DELETE:
@@ -440,7 +439,7 @@ namespace Mobile_Sync
                                 {
                                     if (row["mrid"].ToString() != "")
                                     {
-                                        retDelete = deleteCalendar(row["mrid"].ToString());
+                                        deleteCalendar(row["mrid"].ToString());
                                         if (clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + '\t' + row["mrid"].ToString() + '\t' + row["action"].ToString()) == false)
                                         {
                                             clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + '\t' + row["mrid"].ToString() + '\t' + row["action"].ToString());
@@ -543,8 +542,7 @@ namespace Mobile_Sync
                     }
                     else
                     {
-                        DateTime tempStart = clsUtility.convertToDateTime1(row["startdate"].ToString(), _newCalendar.AllDayEvent, "");
-                        _newCalendar.Start = tempStart;
+                        _newCalendar.Start = clsUtility.convertToDateTime1(row["startdate"].ToString(), _newCalendar.AllDayEvent, "");
                     }
                 }
                 if (row.Table.Columns.Contains("enddate"))
@@ -555,8 +553,7 @@ namespace Mobile_Sync
                     }
                     else
                     {
-                        DateTime tempEnd = clsUtility.convertToDateTime1(row["enddate"].ToString(), _newCalendar.AllDayEvent, "EndDate");
-                        _newCalendar.End = tempEnd;
+                        _newCalendar.End = clsUtility.convertToDateTime1(row["enddate"].ToString(), _newCalendar.AllDayEvent, "EndDate");
                     }
                 }
                 if (row.Table.Columns.Contains("category"))
@@ -615,11 +612,11 @@ namespace Mobile_Sync
                 }
                 _newCalendar.Save();
 
-                String hashCode = getHashString(_newCalendar.EntryID.ToString());
-                clsSetting.LocalCalendarList.Add(_newCalendar.EntryID.ToString().ToLower() + '\t' + hashCode);
-                if (clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + '\t' + _newCalendar.EntryID.ToString().ToLower() + '\t' + clsUtility.OP_ADD) == false)
+                String hashCode = getHashString(_newCalendar.EntryID);
+                clsSetting.LocalCalendarList.Add(_newCalendar.EntryID.ToLower() + '\t' + hashCode);
+                if (clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + '\t' + _newCalendar.EntryID.ToLower() + '\t' + clsUtility.OP_ADD) == false)
                 {
-                    clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + '\t' + _newCalendar.EntryID.ToString().ToLower() + '\t' + clsUtility.OP_ADD);
+                    clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + '\t' + _newCalendar.EntryID.ToLower() + '\t' + clsUtility.OP_ADD);
                     clsSetting.Update();
                 }
             }
@@ -649,7 +646,7 @@ namespace Mobile_Sync
             temp = row["mrid"].ToString();
             foreach (Outlook.AppointmentItem item in _fldCalendar.Items)
             {
-                if (item.EntryID.ToString().ToLower() == temp.ToLower())
+                if (item.EntryID.ToLower() == temp.ToLower())
                 {
                     statusBool = true;
                     return statusBool;
@@ -685,8 +682,7 @@ namespace Mobile_Sync
             String hashCode = "";
             try
             {
-                bool isExistsStat = isExists(row);
-                if (isExistsStat == false)
+                if (isExists(row) == false)
                 {
                     addCalendar(row);
                     return true;
@@ -719,8 +715,7 @@ namespace Mobile_Sync
                         }
                         else
                         {
-                            DateTime tempStart = clsUtility.convertToDateTime1(row["startdate"].ToString(), _newCalendar.AllDayEvent, "");
-                            _newCalendar.Start = tempStart;
+                            _newCalendar.Start = clsUtility.convertToDateTime1(row["startdate"].ToString(), _newCalendar.AllDayEvent, "");
                         }
                     }
                     if (row.Table.Columns.Contains("enddate"))
@@ -731,8 +726,7 @@ namespace Mobile_Sync
                         }
                         else
                         {
-                            DateTime tempEnd = clsUtility.convertToDateTime1(row["enddate"].ToString(), _newCalendar.AllDayEvent, "EndDate");
-                            _newCalendar.End = tempEnd;
+                            _newCalendar.End = clsUtility.convertToDateTime1(row["enddate"].ToString(), _newCalendar.AllDayEvent, "EndDate");
                         }
                     }
                     if (row.Table.Columns.Contains("category"))
@@ -791,12 +785,12 @@ namespace Mobile_Sync
                     }
                     _newCalendar.Save();
 
-                    if (clsSetting.LocalCalendarList.Contains(_newCalendar.EntryID.ToString().ToLower() + '\t' + hashCode) == true)
+                    if (clsSetting.LocalCalendarList.Contains(_newCalendar.EntryID.ToLower() + '\t' + hashCode) == true)
                     {
-                        clsSetting.LocalCalendarList.Remove(_newCalendar.EntryID.ToString().ToLower() + '\t' + hashCode);
+                        clsSetting.LocalCalendarList.Remove(_newCalendar.EntryID.ToLower() + '\t' + hashCode);
                     }
-                    String hash = getHashString(_newCalendar.EntryID.ToString());
-                    clsSetting.LocalCalendarList.Add(_newCalendar.EntryID.ToString().ToLower() + '\t' + hash);
+                    String hash = getHashString(_newCalendar.EntryID);
+                    clsSetting.LocalCalendarList.Add(_newCalendar.EntryID.ToLower() + '\t' + hash);
                     if (clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + '\t' + row["mrid"].ToString() + '\t' + row["action"].ToString()) == false)
                     {
                         clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + '\t' + row["mrid"].ToString() + '\t' + row["action"].ToString());
@@ -867,7 +861,7 @@ namespace Mobile_Sync
             {
                 foreach (Outlook.AppointmentItem item in _fldCalendar.Items)
                 {
-                    eventid.Add(item.EntryID.ToString().ToLower());
+                    eventid.Add(item.EntryID.ToLower());
                 }
                 foreach (String st in eventid)
                 {
@@ -906,7 +900,7 @@ namespace Mobile_Sync
             ArrayList eventid = new ArrayList();
             foreach (Outlook.AppointmentItem item in _fldCalendar.Items)
             {
-                eventid.Add(item.EntryID.ToString().ToLower());
+                eventid.Add(item.EntryID.ToLower());
             }
             return eventid;
         }

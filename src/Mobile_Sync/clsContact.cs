@@ -140,7 +140,7 @@ namespace Mobile_Sync
                                 if (_newContact.JobTitle != null)
                                     sb.Append("<JobTitle>" + xmlEscape(_newContact.JobTitle) + "</JobTitle>");
                                 if (_newContact.WebPage != null)
-                                    sb.Append("<WebPage>" + xmlEscape(_newContact.WebPage.ToString()) + "</WebPage>");
+                                    sb.Append("<WebPage>" + xmlEscape(_newContact.WebPage) + "</WebPage>");
                                 if (_newContact.BusinessTelephoneNumber != null)
                                     sb.Append("<WorkTel>" + xmlEscape(_newContact.BusinessTelephoneNumber) + "</WorkTel>");
                                 if (_newContact.MobileTelephoneNumber != null)
@@ -285,7 +285,7 @@ namespace Mobile_Sync
                                 if (_newContact.JobTitle != null)
                                     sb.Append("<JobTitle>" + xmlEscape(_newContact.JobTitle) + "</JobTitle>");
                                 if (_newContact.WebPage != null)
-                                    sb.Append("<WebPage>" + xmlEscape(_newContact.WebPage.ToString()) + "</WebPage>");
+                                    sb.Append("<WebPage>" + xmlEscape(_newContact.WebPage) + "</WebPage>");
                                 if (_newContact.BusinessTelephoneNumber != null)
                                     sb.Append("<WorkTel>" + xmlEscape(_newContact.BusinessTelephoneNumber) + "</WorkTel>");
                                 if (_newContact.MobileTelephoneNumber != null)
@@ -415,7 +415,6 @@ namespace Mobile_Sync
         #region processContact
         public void processContact(string strXMLArray)
         {
-            string temp = string.Empty;
             int count = 0;
             int arraysize = 0;
             try
@@ -435,14 +434,14 @@ namespace Mobile_Sync
                                 {
                                     if (row["mrid"].ToString() != "")
                                     {
-                                        bool flag1 = updateContact(row);
+                                        updateContact(row);
                                     }
                                     else
                                     {
                                         if (row.Table.Columns.Contains("FirstName"))
                                         {
                                             clsGlobal.intDownCon++;
-                                            bool flag1 = addContact(row);
+                                            addContact(row);
                                         }
                                         else
                                         {
@@ -455,7 +454,7 @@ namespace Mobile_Sync
                                     if (row.Table.Columns.Contains("FirstName"))
                                     {
                                         clsGlobal.intDownCon++;
-                                        bool flag1 = addContact(row);
+                                        addContact(row);
                                     }
                                     else
                                     {
@@ -470,7 +469,7 @@ namespace Mobile_Sync
                                 {
                                     if (row["mrid"].ToString() != "")
                                     {
-                                        bool flag3 = deleteContact(row["mrid"].ToString());
+                                        deleteContact(row["mrid"].ToString());
                                         if (!clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + "\t" + row["mrid"].ToString() + "\t" + row["action"].ToString()))
                                         {
                                             clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + "\t" + row["mrid"].ToString() + "\t" + row["action"].ToString());
@@ -786,8 +785,7 @@ namespace Mobile_Sync
                         }
                         else
                         {
-                            DateTime dob = clsUtility.convertToDateTime1(row["DOB"].ToString(), false, "");
-                            _newContact.Birthday = dob;
+                            _newContact.Birthday = clsUtility.convertToDateTime1(row["DOB"].ToString(), false, "");
                         }
                     }
 
@@ -799,8 +797,7 @@ namespace Mobile_Sync
                         }
                         else
                         {
-                            DateTime ado = clsUtility.convertToDateTime1(row["Anniversary"].ToString(), false, "");
-                            _newContact.Anniversary = ado;
+                            _newContact.Anniversary = clsUtility.convertToDateTime1(row["Anniversary"].ToString(), false, "");
                         }
                     }
                 }
@@ -845,12 +842,12 @@ namespace Mobile_Sync
                 }
 
                 _newContact.Save();
-                string hash = getHashString(_newContact.EntryID.ToString());
-                clsSetting.LocalContactList.Add(_newContact.EntryID.ToString().ToLower() + "\t" + hash);
+                string hash = getHashString(_newContact.EntryID);
+                clsSetting.LocalContactList.Add(_newContact.EntryID.ToLower() + "\t" + hash);
 
-                if (!clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + "\t" + _newContact.EntryID.ToString().ToLower() + "\t" + clsUtility.OP_ADD))
+                if (!clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + "\t" + _newContact.EntryID.ToLower() + "\t" + clsUtility.OP_ADD))
                 {
-                    clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + "\t" + _newContact.EntryID.ToString().ToLower() + "\t" + clsUtility.OP_ADD);
+                    clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + "\t" + _newContact.EntryID.ToLower() + "\t" + clsUtility.OP_ADD);
                     clsSetting.Update();
                 }
             }//end try
@@ -1247,8 +1244,7 @@ namespace Mobile_Sync
                         }
                         else
                         {
-                            DateTime dob = clsUtility.convertToDateTime1(row["DOB"].ToString(), false, "");
-                            _newContact.Birthday = dob;
+                            _newContact.Birthday = clsUtility.convertToDateTime1(row["DOB"].ToString(), false, "");
                         }
                     }
 
@@ -1260,8 +1256,7 @@ namespace Mobile_Sync
                         }
                         else
                         {
-                            DateTime ado = clsUtility.convertToDateTime1(row["Anniversary"].ToString(), false, "");
-                            _newContact.Anniversary = ado;
+                            _newContact.Anniversary = clsUtility.convertToDateTime1(row["Anniversary"].ToString(), false, "");
                         }
                     }
                 }
@@ -1306,12 +1301,12 @@ namespace Mobile_Sync
                 }
 
                 _newContact.Save();
-                if (clsSetting.LocalContactList.Contains(_newContact.EntryID.ToString().ToLower() + "\t" + hash))
+                if (clsSetting.LocalContactList.Contains(_newContact.EntryID.ToLower() + "\t" + hash))
                 {
-                    clsSetting.LocalContactList.Remove(_newContact.EntryID.ToString().ToLower() + "\t" + hash);
+                    clsSetting.LocalContactList.Remove(_newContact.EntryID.ToLower() + "\t" + hash);
                 }
-                hash = getHashString(_newContact.EntryID.ToString());
-                clsSetting.LocalContactList.Add(_newContact.EntryID.ToString().ToLower() + "\t" + hash);
+                hash = getHashString(_newContact.EntryID);
+                clsSetting.LocalContactList.Add(_newContact.EntryID.ToLower() + "\t" + hash);
 
                 if (!clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + "\t" + row["mrid"].ToString() + "\t" + row["action"].ToString()))
                     clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + "\t" + row["mrid"].ToString() + "\t" + row["action"].ToString());

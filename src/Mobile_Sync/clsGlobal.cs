@@ -27,8 +27,7 @@ namespace Mobile_Sync
 
         public static string getSummaryFile()
         {
-            string folderpath = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            return folderpath;
+            return System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
         }
 
         public static void clear()

@@ -49,12 +49,10 @@ namespace Mobile_Sync
             StreamReader reader = null;
             Stream requestStream = null;
             byte[] _encodedcontent;
-            string content, _username,_password;
+            string content;
             string[] splitter;
             try
             {
-                _username = username;
-                _password = password;
                 string deviceID = clsUtility.getUniqueDeviceID();
                 string _postcontent = "usr={0}&pwd={1}&device={2}&deviceid={3}&loggeduser={4}";
                 pageUri = new Uri(ConfigurationManager.AppSettings["loginUrl"] ?? "http://www.devicepanel.example/panel/login_pc.php");
@@ -62,7 +60,7 @@ namespace Mobile_Sync
                 webRequest = (HttpWebRequest)HttpWebRequest.Create(pageUri);
                 webRequest.Method = "POST";
                 webRequest.ContentType = "application/x-www-form-urlencoded";
-                _encodedcontent = Encoding.UTF8.GetBytes(string.Format(_postcontent, HttpUtility.UrlEncode(_username), HttpUtility.UrlEncode(_password), "PC", HttpUtility.UrlEncode(deviceID), HttpUtility.UrlEncode(Environment.UserName + "-PC")));
+                _encodedcontent = Encoding.UTF8.GetBytes(string.Format(_postcontent, HttpUtility.UrlEncode(username), HttpUtility.UrlEncode(password), "PC", HttpUtility.UrlEncode(deviceID), HttpUtility.UrlEncode(Environment.UserName + "-PC")));
                 webRequest.ContentLength = _encodedcontent.Length;
                 requestStream = webRequest.GetRequestStream();
                 requestStream.Write(_encodedcontent, 0, _encodedcontent.Length);

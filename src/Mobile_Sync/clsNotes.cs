@@ -197,13 +197,10 @@ namespace Mobile_Sync
             {
                 try
                 {
-                    Microsoft.Office.Interop.Outlook.NoteItem _noteItems = null;
                     string[] results;
 
-                    foreach (NoteItem _noteItems1 in _fldNotes.Items)
+                    foreach (NoteItem _noteItems in _fldNotes.Items)
                     {
-
-                        _noteItems = _noteItems1;
 
                         sl.Add(_noteItems.EntryID.ToLower());
                     }
@@ -247,7 +244,6 @@ namespace Mobile_Sync
 
         private void findEditedRecords()
         {
-            var sl = new ArrayList();
             var flsRemove = new ArrayList();
             var flsAdd = new ArrayList();
             var listSl = new ArrayList();
@@ -258,11 +254,8 @@ namespace Mobile_Sync
                 try
                 {
 
-                    Microsoft.Office.Interop.Outlook.NoteItem _noteItems = null;
-
-                    foreach (NoteItem _noteItems1 in _fldNotes.Items)
+                    foreach (NoteItem _noteItems in _fldNotes.Items)
                     {
-                        _noteItems = _noteItems1;
                         listSl.Add(_noteItems.EntryID.ToLower());
                     }
                     while (enumerator.MoveNext())

@@ -23,7 +23,7 @@ namespace Mobile_Sync
         {
             // Instantiate the objects
             this._outlookObj = new Microsoft.Office.Interop.Outlook.ApplicationClass();
-            this._fldTask = (Microsoft.Office.Interop.Outlook.MAPIFolder)((Microsoft.Office.Interop.Outlook._NameSpace)this._outlookObj.Session).GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderTasks);
+            this._fldTask = this._outlookObj.Session.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderTasks);
         }
         #endregion
 
@@ -413,14 +413,14 @@ namespace Mobile_Sync
                                 {
                                     if (row["mrid"].ToString() != "")
                                     {
-                                        bool updateBoolean = updateTask(row);
+                                        updateTask(row);
                                     }
                                     else
                                     {
                                         if (row.Table.Columns.Contains(clsUtility.XML_NODE_TASK_SUBJECT))
                                         {
                                             clsGlobal.intDownTas++;
-                                            bool addBoolean = addTask(row);
+                                            addTask(row);
                                         }
                                         else
                                         {
@@ -433,7 +433,7 @@ namespace Mobile_Sync
                                     if (row.Table.Columns.Contains(clsUtility.XML_NODE_TASK_SUBJECT))
                                     {
                                         clsGlobal.intDownTas++;
-                                        bool addBoolean = addTask(row);
+                                        addTask(row);
                                     }
                                     else
                                     {
@@ -447,7 +447,7 @@ namespace Mobile_Sync
                                 {
                                     if (row["mrid"].ToString() != "")
                                     {
-                                        bool deleteBoolean = deleteTask(row["mrid"].ToString());
+                                        deleteTask(row["mrid"].ToString());
                                         if (!(clsSetting.PoomUploadAcknoledgeList.Contains(row[clsUtility.XML_NODE_TID].ToString() + '\t' + row["mrid"].ToString() + '\t' + row[clsUtility.XML_NODE_ACTION].ToString())))
                                         {
                                             clsSetting.PoomUploadAcknoledgeList.Add(row[clsUtility.XML_NODE_TID].ToString() + '\t' + row["mrid"].ToString() + '\t' + row[clsUtility.XML_NODE_ACTION].ToString());
@@ -648,8 +648,7 @@ namespace Mobile_Sync
                     }
                     else
                     {
-                        DateTime timeDate = clsUtility.convertToDateTime1(row[clsUtility.XML_NODE_TASK_DUEDATE].ToString(), false, "");
-                        _newTask.DueDate = timeDate;
+                        _newTask.DueDate = clsUtility.convertToDateTime1(row[clsUtility.XML_NODE_TASK_DUEDATE].ToString(), false, "");
                     }
                 }
 
@@ -661,8 +660,7 @@ namespace Mobile_Sync
                     }
                     else
                     {
-                        DateTime timeDate = clsUtility.convertToDateTime1(row[clsUtility.XML_NODE_TASK_REMINDERTIME].ToString(),false,"");
-                        _newTask.ReminderTime = timeDate;
+                        _newTask.ReminderTime = clsUtility.convertToDateTime1(row[clsUtility.XML_NODE_TASK_REMINDERTIME].ToString(),false,"");
                     }
                 }
 
@@ -692,12 +690,12 @@ namespace Mobile_Sync
 
                 _newTask.Save();
                 
-                if (clsSetting.LocalTaskList.Contains(_newTask.EntryID.ToString().ToLower() + '\t' + lastHash))
+                if (clsSetting.LocalTaskList.Contains(_newTask.EntryID.ToLower() + '\t' + lastHash))
                 {
-                    clsSetting.LocalTaskList.Remove(_newTask.EntryID.ToString().ToLower() + '\t' + lastHash);
+                    clsSetting.LocalTaskList.Remove(_newTask.EntryID.ToLower() + '\t' + lastHash);
                 }
-                string latestHash = getHashString(_newTask.EntryID.ToString());
-                clsSetting.LocalTaskList.Add(_newTask.EntryID.ToString().ToLower() + '\t' + latestHash);
+                string latestHash = getHashString(_newTask.EntryID);
+                clsSetting.LocalTaskList.Add(_newTask.EntryID.ToLower() + '\t' + latestHash);
 
                 if (!clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + '\t' + row["mrid"].ToString() + '\t' + row["action"].ToString()))
                 {
@@ -782,8 +780,7 @@ namespace Mobile_Sync
                     }
                     else
                     {
-                        DateTime timeDate = clsUtility.convertToDateTime1(row[clsUtility.XML_NODE_TASK_DUEDATE].ToString(),false, "");
-                        _newTask.DueDate = timeDate;
+                        _newTask.DueDate = clsUtility.convertToDateTime1(row[clsUtility.XML_NODE_TASK_DUEDATE].ToString(),false, "");
                     }
                 }
 
@@ -795,8 +792,7 @@ namespace Mobile_Sync
                     }
                     else
                     {
-                        DateTime timeDate = clsUtility.convertToDateTime1(row[clsUtility.XML_NODE_TASK_REMINDERTIME].ToString(),false, "");
-                        _newTask.ReminderTime = timeDate;
+                        _newTask.ReminderTime = clsUtility.convertToDateTime1(row[clsUtility.XML_NODE_TASK_REMINDERTIME].ToString(),false, "");
                     }
                 }
 
@@ -825,12 +821,12 @@ namespace Mobile_Sync
                 }
 
                 _newTask.Save();
-                string hashString = getHashString(_newTask.EntryID.ToString());
-                clsSetting.LocalTaskList.Add(_newTask.EntryID.ToString().ToLower() + '\t' + hashString);
+                string hashString = getHashString(_newTask.EntryID);
+                clsSetting.LocalTaskList.Add(_newTask.EntryID.ToLower() + '\t' + hashString);
 
-                if (!clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + '\t' + _newTask.EntryID.ToString().ToLower() + '\t' + clsUtility.OP_ADD))
+                if (!clsSetting.PoomUploadAcknoledgeList.Contains(row["tid"].ToString() + '\t' + _newTask.EntryID.ToLower() + '\t' + clsUtility.OP_ADD))
                 {
-                    clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + '\t' + _newTask.EntryID.ToString().ToLower() + '\t' + clsUtility.OP_ADD);
+                    clsSetting.PoomUploadAcknoledgeList.Add(row["tid"].ToString() + '\t' + _newTask.EntryID.ToLower() + '\t' + clsUtility.OP_ADD);
                     
                     clsSetting.Update();
                 }
@@ -872,13 +868,11 @@ namespace Mobile_Sync
             }
             finally
             {
-                string row = "";
                 string[] data;
                 foreach (string vLocalList in clsSetting.LocalTaskList)
                 {
-                    row = (string)vLocalList;
-                    data = row.Split('\t');
-                    if (data[0] == entryID.ToString())
+                    data = vLocalList.Split('\t');
+                    if (data[0] == entryID)
                     {
                         record = vLocalList;
                     }

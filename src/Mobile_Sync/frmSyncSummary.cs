@@ -294,19 +294,19 @@ namespace Mobile_Sync
                             switch (strChild)
                             {
                                 case "Contact":
-                                    LogInfo = clsUtility.getArray(reader.Value.ToString());
+                                    LogInfo = clsUtility.getArray(reader.Value);
                                     arrayLog.Add("Contact," + LogInfo[0] + "," + LogInfo[1] + "," + LogInfo[2] + "," + LogInfo[3]);
                                     break;
                                 case "Calendar":
-                                    LogInfo = clsUtility.getArray(reader.Value.ToString());
+                                    LogInfo = clsUtility.getArray(reader.Value);
                                     arrayLog.Add("Calendar," + LogInfo[0] + "," + LogInfo[1] + "," + LogInfo[2] + "," + LogInfo[3]);
                                     break;
                                 case "Task":
-                                    LogInfo = clsUtility.getArray(reader.Value.ToString());
+                                    LogInfo = clsUtility.getArray(reader.Value);
                                     arrayLog.Add("Task," + LogInfo[0] + "," + LogInfo[1] + "," + LogInfo[2] + "," + LogInfo[3]);
                                     break;
                                 case "Notes":
-                                    LogInfo = clsUtility.getArray(reader.Value.ToString());
+                                    LogInfo = clsUtility.getArray(reader.Value);
                                     arrayLog.Add("Notes," + LogInfo[0] + "," + LogInfo[1] + "," + LogInfo[2] + "," + LogInfo[3]);
                                     break;
                             }
@@ -340,7 +340,7 @@ namespace Mobile_Sync
                             switch (strChild)
                             {
                                 case "Contact":
-                                    strArray = clsUtility.getArray(reader.Value.ToString());
+                                    strArray = clsUtility.getArray(reader.Value);
                                     if (strArray[0] != strPre2)
                                     {
                                         arrayDate.Add(strArray[0]);
@@ -361,8 +361,6 @@ namespace Mobile_Sync
         public void appendXml(string dt, int conCount, int calCount, int tasCount, int notCount)
         {
             xmlDoc = new XmlDocument();
-            string strserverdt = string.Empty;
-            strserverdt = dt;
             string strpath = clsGlobal.getSummaryFile() + strXmlPath;
             try
             {
@@ -379,13 +377,13 @@ namespace Mobile_Sync
                 notesElement = xmlDoc.CreateElement("Notes");
 
                 txtConInfo = xmlDoc.CreateTextNode("Contact");
-                txtConInfo.Value = strserverdt + "," + clsGlobal.intUpCon + "," + clsGlobal.intDownCon + "," + conCount;
+                txtConInfo.Value = dt + "," + clsGlobal.intUpCon + "," + clsGlobal.intDownCon + "," + conCount;
                 txtCalInfo = xmlDoc.CreateTextNode("Calendar");
-                txtCalInfo.Value = strserverdt + "," + clsGlobal.intUpCal + "," + clsGlobal.intDownCal + "," + calCount;
+                txtCalInfo.Value = dt + "," + clsGlobal.intUpCal + "," + clsGlobal.intDownCal + "," + calCount;
                 txtTasInfo = xmlDoc.CreateTextNode("Task");
-                txtTasInfo.Value = strserverdt + "," + clsGlobal.intUpTas + "," + clsGlobal.intDownTas + "," + tasCount;
+                txtTasInfo.Value = dt + "," + clsGlobal.intUpTas + "," + clsGlobal.intDownTas + "," + tasCount;
                 txtNotInfo = xmlDoc.CreateTextNode("Notes");
-                txtNotInfo.Value = strserverdt + "," + clsGlobal.intUpNotes + ",0," + notCount;
+                txtNotInfo.Value = dt + "," + clsGlobal.intUpNotes + ",0," + notCount;
 
                 DocElement.AppendChild(dtElement);
                 dtElement.AppendChild(contactElement);
