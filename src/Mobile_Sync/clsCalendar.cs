@@ -62,7 +62,7 @@ namespace Mobile_Sync
 
         private void findAddedRecord()
         {
-            ArrayList entryHash = new ArrayList();
+            ArrayList localList = new ArrayList();
             ArrayList eventid = new ArrayList();
 
             try
@@ -71,7 +71,7 @@ namespace Mobile_Sync
                 {
                     string st = strTemp.ToLower();
                     String[] temp = st.Split('\t');
-                    entryHash.Add(temp[0].ToLower());
+                    localList.Add(temp[0].ToLower());
                 }
                 foreach (Outlook.AppointmentItem item in _fldCalendar.Items)
                 {
@@ -80,7 +80,7 @@ namespace Mobile_Sync
                 foreach (String recEntryid in eventid)
                 {
                     string hashCode = getHashString(recEntryid);
-                    if (entryHash.Contains(recEntryid) == false)
+                    if (localList.Contains(recEntryid) == false)
                     {
                         if (clsSetting.LocalCalendarList.Contains(recEntryid + '\t' + hashCode) == false)
                         {
@@ -100,7 +100,7 @@ namespace Mobile_Sync
 
         private void findDeletedRecord()
         {
-            ArrayList entryHash = new ArrayList();
+            ArrayList localList = new ArrayList();
             ArrayList eventid = new ArrayList();
             ArrayList recIndex = new ArrayList();
             try
@@ -109,7 +109,7 @@ namespace Mobile_Sync
                 {
                     string st = strTemp.ToLower();
                     String[] temp = st.Split('\t');
-                    entryHash.Add(temp[0].ToLower());
+                    localList.Add(temp[0].ToLower());
                 }
                 foreach (Outlook.AppointmentItem item in _fldCalendar.Items)
                 {
@@ -117,12 +117,12 @@ namespace Mobile_Sync
                 }
 
 
-                for (int exrec = 0; exrec < entryHash.Count; exrec++)
+                for (int exrec = 0; exrec < localList.Count; exrec++)
                 {
-                    if (eventid.Contains(entryHash[exrec]) == false)
+                    if (eventid.Contains(localList[exrec]) == false)
                     {
                         recIndex.Add(exrec);
-                        string delRec = entryHash[exrec].ToString();
+                        string delRec = localList[exrec].ToString();
                         if (clsSetting.CurrentCalendarList.Contains(delRec + '\t' + clsUtility.OP_DELETE) == false)
                         {
                             clsSetting.CurrentCalendarList.Add(delRec + '\t' + clsUtility.OP_DELETE);
@@ -145,7 +145,7 @@ namespace Mobile_Sync
 
         private void findEditedRecords()
         {
-            ArrayList entryHash = new ArrayList();
+            ArrayList localList = new ArrayList();
             ArrayList eventid = new ArrayList();
             ArrayList deleteRec = new ArrayList();
             ArrayList addRec = new ArrayList();
@@ -156,7 +156,7 @@ namespace Mobile_Sync
                 {
                     string st = strTemp.ToLower();
                     String[] temp = st.Split('\t');
-                    entryHash.Add(temp[0].ToLower());
+                    localList.Add(temp[0].ToLower());
                 }
                 foreach (Outlook.AppointmentItem item in _fldCalendar.Items)
                 {
@@ -172,11 +172,11 @@ namespace Mobile_Sync
                     {
                         int recIndex = eventid.IndexOf(tempHash[0]);
                         string temp = eventid[recIndex].ToString();
-                        string tempEntryId = getHashString(temp);
-                        if (tempHash[1] != tempEntryId)
+                        string newHash = getHashString(temp);
+                        if (tempHash[1] != newHash)
                         {
                             deleteRec.Add(strrecHashValue);
-                            addRec.Add(temp + '\t' + tempEntryId);
+                            addRec.Add(temp + '\t' + newHash);
 
                             if (clsSetting.CurrentCalendarList.Contains(temp + '\t' + clsUtility.OP_EDIT) == false)
                             {
@@ -215,7 +215,7 @@ namespace Mobile_Sync
         /// <returns>Prepared XML data</returns> 
         public String getCalendarString()
         {
-            int category = 3; int totalCount = 0; int count = 0;
+            int sensitivity = 3; int totalCount = 0; int count = 0;
             String xmlString = String.Empty;
 
             StringBuilder add_Edit_Delete_Sb = null;
@@ -227,28 +227,28 @@ namespace Mobile_Sync
                 foreach (String strTemp in clsSetting.CurrentCalendarList)
                 {
                     String[] temp = strTemp.Split('\t');
-                    String addEveentId = temp[0];
-                    String addSituation = temp[1];
+                    String entryID = temp[0];
+                    String action = temp[1];
                     totalCount = clsSetting.CurrentCalendarList.Count;
                     try
                     {
-                    switch (addSituation)
+                    switch (action)
                     {
                         case clsUtility.OP_ADD: //Add
-                            _newCalendar = _outlookObj.Session.GetItemFromID(addEveentId, null) as Outlook.AppointmentItem;
+                            _newCalendar = _outlookObj.Session.GetItemFromID(entryID, null) as Outlook.AppointmentItem;
                             switch (_newCalendar.Sensitivity)
                             {
                                 case Microsoft.Office.Interop.Outlook.OlSensitivity.olNormal: //normal
-                                    category = 3;
+                                    sensitivity = 3;
                                     break;
                                 case Microsoft.Office.Interop.Outlook.OlSensitivity.olPersonal: //Personal
-                                    category = 4;
+                                    sensitivity = 4;
                                     break;
                                 case Microsoft.Office.Interop.Outlook.OlSensitivity.olPrivate: //Private
-                                    category = 1;
+                                    sensitivity = 1;
                                     break;
                                 case Microsoft.Office.Interop.Outlook.OlSensitivity.olConfidential: //Confidential
-                                    category = 2;
+                                    sensitivity = 2;
                                     break;
                             }
                             add_Edit_Delete_Sb.Append("<event>");
@@ -288,29 +288,29 @@ namespace Mobile_Sync
                             {
                                 add_Edit_Delete_Sb.Append("<remindersetbeforestart>" + _newCalendar.ReminderMinutesBeforeStart.ToString() + "</remindersetbeforestart>");
                             }
-                            if (category.ToString() != null)
+                            if (sensitivity.ToString() != null)
                             {
-                                add_Edit_Delete_Sb.Append("<sensitivity>" + category + "</sensitivity>");
+                                add_Edit_Delete_Sb.Append("<sensitivity>" + sensitivity + "</sensitivity>");
                             }
-                            add_Edit_Delete_Sb.Append("<mrid>" + addEveentId + "</mrid>");
+                            add_Edit_Delete_Sb.Append("<mrid>" + entryID + "</mrid>");
                             add_Edit_Delete_Sb.Append("<action>0</action>");
                             add_Edit_Delete_Sb.Append("</event>");
                             break;
                         case clsUtility.OP_EDIT: //Edit
-                            _newCalendar = _outlookObj.Session.GetItemFromID(addEveentId, null) as Outlook.AppointmentItem;
+                            _newCalendar = _outlookObj.Session.GetItemFromID(entryID, null) as Outlook.AppointmentItem;
                             switch (_newCalendar.Sensitivity)
                             {
                                 case Microsoft.Office.Interop.Outlook.OlSensitivity.olNormal: //normal
-                                    category = 3;
+                                    sensitivity = 3;
                                     break;
                                 case Microsoft.Office.Interop.Outlook.OlSensitivity.olPersonal: //Personal
-                                    category = 4;
+                                    sensitivity = 4;
                                     break;
                                 case Microsoft.Office.Interop.Outlook.OlSensitivity.olPrivate: //Private
-                                    category = 1;
+                                    sensitivity = 1;
                                     break;
                                 case Microsoft.Office.Interop.Outlook.OlSensitivity.olConfidential: //Confidential
-                                    category = 2;
+                                    sensitivity = 2;
                                     break;
                             }
                             add_Edit_Delete_Sb.Append("<event>");
@@ -350,17 +350,17 @@ namespace Mobile_Sync
                             {
                                 add_Edit_Delete_Sb.Append("<remindersetbeforestart>" + _newCalendar.ReminderMinutesBeforeStart.ToString() + "</remindersetbeforestart>");
                             }
-                            if (category.ToString() != null)
+                            if (sensitivity.ToString() != null)
                             {
-                                add_Edit_Delete_Sb.Append("<sensitivity>" + category + "</sensitivity>");
+                                add_Edit_Delete_Sb.Append("<sensitivity>" + sensitivity + "</sensitivity>");
                             }
-                            add_Edit_Delete_Sb.Append("<mrid>" + addEveentId + "</mrid>");
+                            add_Edit_Delete_Sb.Append("<mrid>" + entryID + "</mrid>");
                             add_Edit_Delete_Sb.Append("<action>1</action>");
                             add_Edit_Delete_Sb.Append("</event>");
                             break;
                         case clsUtility.OP_DELETE: //Delete
                             add_Edit_Delete_Sb.Append("<event>");
-                            add_Edit_Delete_Sb.Append("<mrid>" + addEveentId + "</mrid>");
+                            add_Edit_Delete_Sb.Append("<mrid>" + entryID + "</mrid>");
                             add_Edit_Delete_Sb.Append("<action>2</action>");
                             add_Edit_Delete_Sb.Append("</event>");
                             break;
@@ -406,9 +406,9 @@ namespace Mobile_Sync
             {
                 clsXML xml = new clsXML();
                 DataSet retds = xml.ConvertXMLToDataSet(strXMLArray);
-                DataTable addDatarow = retds.Tables["event"];
-                totalCount = addDatarow.Rows.Count;
-                foreach (DataRow row in addDatarow.Rows)
+                DataTable table = retds.Tables["event"];
+                totalCount = table.Rows.Count;
+                foreach (DataRow row in table.Rows)
                 {
                     try
                     {

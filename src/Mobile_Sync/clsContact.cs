@@ -1343,13 +1343,13 @@ namespace Mobile_Sync
         private void findAddedRecord()
         {
 
-            System.Collections.ArrayList tempAL = new System.Collections.ArrayList();
-            System.Collections.ArrayList newAL = new System.Collections.ArrayList();
+            System.Collections.ArrayList localList = new System.Collections.ArrayList();
+            System.Collections.ArrayList outlookList = new System.Collections.ArrayList();
             try
             {
-                foreach (Outlook.ContactItem tempCIOS in _fldContact.Items.OfType<Outlook.ContactItem>())
+                foreach (Outlook.ContactItem contact in _fldContact.Items.OfType<Outlook.ContactItem>())
                 {
-                    newAL.Add(tempCIOS.EntryID.ToLower());
+                    outlookList.Add(contact.EntryID.ToLower());
                 }
 
                 IEnumerator en = clsSetting.LocalContactList.GetEnumerator();
@@ -1358,15 +1358,15 @@ namespace Mobile_Sync
                     string tempLA = ((string)en.Current).ToLower();
                     string[] temparray = tempLA.Split(new char[] { '\t' });
 
-                    tempAL.Add(temparray[0].ToLower());
+                    localList.Add(temparray[0].ToLower());
                 }//end while
 
-                IEnumerator en1 = newAL.GetEnumerator();
+                IEnumerator en1 = outlookList.GetEnumerator();
                 while (en1.MoveNext())
                 {
                     string newEntryID = (string)en1.Current;
                     string newHash = getHashString(newEntryID);
-                    if (!tempAL.Contains(newEntryID))
+                    if (!localList.Contains(newEntryID))
                     {
                         if (!clsSetting.LocalContactList.Contains(newEntryID + "\t" + newHash))
                         {
@@ -1389,13 +1389,13 @@ namespace Mobile_Sync
         {
             System.Collections.ArrayList tempAL = new System.Collections.ArrayList();
             System.Collections.ArrayList newArray = new System.Collections.ArrayList();
-            System.Collections.ArrayList tempOSAL = new System.Collections.ArrayList();
+            System.Collections.ArrayList outlookList = new System.Collections.ArrayList();
 
             try
             {
-                foreach (Outlook.ContactItem tempCIOS in _fldContact.Items.OfType<Outlook.ContactItem>())
+                foreach (Outlook.ContactItem contact in _fldContact.Items.OfType<Outlook.ContactItem>())
                 {
-                    tempOSAL.Add(tempCIOS.EntryID.ToLower());
+                    outlookList.Add(contact.EntryID.ToLower());
                 }
 
                 IEnumerator en = clsSetting.LocalContactList.GetEnumerator();
@@ -1403,10 +1403,10 @@ namespace Mobile_Sync
                 {
                     string tempLA = ((string)en.Current).ToLower();
                     string[] temparray = tempLA.Split(new char[] { '\t' });
-                    if (tempOSAL.IndexOf(temparray[0]) != -1)
+                    if (outlookList.IndexOf(temparray[0]) != -1)
                     {
-                        int index = tempOSAL.IndexOf(temparray[0]);
-                        string currEntryID = tempOSAL[index].ToString();
+                        int index = outlookList.IndexOf(temparray[0]);
+                        string currEntryID = outlookList[index].ToString();
                         string newHash = getHashString(currEntryID);
                         if (temparray[1] != newHash)
                         {
@@ -1447,14 +1447,14 @@ namespace Mobile_Sync
         #region findDeletedRecord
         private void findDeletedRecord()
         {
-            System.Collections.ArrayList tempAL = new System.Collections.ArrayList();
-            System.Collections.ArrayList tempInt = new System.Collections.ArrayList();
-            System.Collections.ArrayList newAL = new System.Collections.ArrayList();
+            System.Collections.ArrayList localList = new System.Collections.ArrayList();
+            System.Collections.ArrayList idDeleted = new System.Collections.ArrayList();
+            System.Collections.ArrayList outlookList = new System.Collections.ArrayList();
             try
             {
-                foreach (Outlook.ContactItem tempCIOS in _fldContact.Items.OfType<Outlook.ContactItem>())
+                foreach (Outlook.ContactItem contact in _fldContact.Items.OfType<Outlook.ContactItem>())
                 {
-                    newAL.Add(tempCIOS.EntryID.ToLower());
+                    outlookList.Add(contact.EntryID.ToLower());
                 }
 
                 IEnumerator en = clsSetting.LocalContactList.GetEnumerator();
@@ -1462,23 +1462,23 @@ namespace Mobile_Sync
                 {
                     string tempLA = ((string)en.Current).ToLower();
                     string[] temparray = tempLA.Split(new char[] { '\t' });
-                    tempAL.Add(temparray[0].ToLower());
+                    localList.Add(temparray[0].ToLower());
                 }//end while                
 
-                for (int i = 0; i < tempAL.Count; i++)
+                for (int i = 0; i < localList.Count; i++)
                 {
-                    if (!newAL.Contains(tempAL[i]))
+                    if (!outlookList.Contains(localList[i]))
                     {
-                        if (!clsSetting.CurrentContactList.Contains(tempAL[i].ToString() + "\t" + clsUtility.OP_DELETE))
+                        if (!clsSetting.CurrentContactList.Contains(localList[i].ToString() + "\t" + clsUtility.OP_DELETE))
                         {
-                            clsSetting.CurrentContactList.Add(tempAL[i].ToString() + "\t" + clsUtility.OP_DELETE);
-                            tempInt.Add(i);
+                            clsSetting.CurrentContactList.Add(localList[i].ToString() + "\t" + clsUtility.OP_DELETE);
+                            idDeleted.Add(i);
                         }
                     }
                 }
-                for (int i = tempInt.Count - 1; i >= 0; i--)
+                for (int i = idDeleted.Count - 1; i >= 0; i--)
                 {
-                    clsSetting.LocalContactList.RemoveAt(Convert.ToInt16(tempInt[i]));
+                    clsSetting.LocalContactList.RemoveAt(Convert.ToInt16(idDeleted[i]));
                 }
                 clsSetting.Update();
             }//end try

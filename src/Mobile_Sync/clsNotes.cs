@@ -189,8 +189,8 @@ namespace Mobile_Sync
 
         private void findAddedRecord()
         {
-            ArrayList sl1 = new ArrayList();
-            ArrayList sl = new ArrayList();
+            ArrayList localList = new ArrayList();
+            ArrayList outlookList = new ArrayList();
             var enumerator = clsSetting.LocalNoteList.GetEnumerator();
 
             using (enumerator)
@@ -199,10 +199,10 @@ namespace Mobile_Sync
                 {
                     string[] results;
 
-                    foreach (NoteItem _noteItems in _fldNotes.Items)
+                    foreach (NoteItem note in _fldNotes.Items)
                     {
 
-                        sl.Add(_noteItems.EntryID.ToLower());
+                        outlookList.Add(note.EntryID.ToLower());
                     }
 
 
@@ -210,13 +210,13 @@ namespace Mobile_Sync
                     {
                         string str = enumerator.Current.ToLower();
                         results = str.Split('\t');
-                        sl1.Add(results[0].ToLower());
+                        localList.Add(results[0].ToLower());
                     }
 
-                    foreach (string entryID in sl)
+                    foreach (string entryID in outlookList)
                     {
                         string hashCode = getHashString(entryID);
-                        if (!sl1.Contains(entryID))
+                        if (!localList.Contains(entryID))
                         {
                             if (!clsSetting.LocalNoteList.Contains(entryID + '\t' + hashCode))
                             {
@@ -246,7 +246,7 @@ namespace Mobile_Sync
         {
             var flsRemove = new ArrayList();
             var flsAdd = new ArrayList();
-            var listSl = new ArrayList();
+            var outlookList = new ArrayList();
 
             var enumerator = clsSetting.LocalNoteList.GetEnumerator();
             using (enumerator)
@@ -254,20 +254,20 @@ namespace Mobile_Sync
                 try
                 {
 
-                    foreach (NoteItem _noteItems in _fldNotes.Items)
+                    foreach (NoteItem note in _fldNotes.Items)
                     {
-                        listSl.Add(_noteItems.EntryID.ToLower());
+                        outlookList.Add(note.EntryID.ToLower());
                     }
                     while (enumerator.MoveNext())
                     {
                         string str = enumerator.Current.ToLower();
                         string[] results = str.Split('\t');
 
-                        if (listSl.IndexOf(results[0]) != -1)
+                        if (outlookList.IndexOf(results[0]) != -1)
                         {
-                            int id = listSl.IndexOf(results[0]);
+                            int id = outlookList.IndexOf(results[0]);
 
-                            var entryID = listSl[id].ToString();
+                            var entryID = outlookList[id].ToString();
                             string code = getHashString(entryID);
                             if (results[1] != code)
                             {

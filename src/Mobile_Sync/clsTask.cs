@@ -1015,24 +1015,24 @@ namespace Mobile_Sync
             {
                 //current id
                 
-                foreach (Microsoft.Office.Interop.Outlook.TaskItem appointment in this._fldTask.Items.OfType<Microsoft.Office.Interop.Outlook.TaskItem>())
+                foreach (Microsoft.Office.Interop.Outlook.TaskItem task in this._fldTask.Items.OfType<Microsoft.Office.Interop.Outlook.TaskItem>())
                 {
-                    InOutlookList.Add(appointment.EntryID.ToLower());
+                    InOutlookList.Add(task.EntryID.ToLower());
                 }
 
-                foreach (string web in clsSetting.LocalTaskList)
+                foreach (string localData in clsSetting.LocalTaskList)
                 {
                     string[] data;
                     string currentHashString;
-                    data = web.ToLower().Split('\t');
-                    int temp = InOutlookList.IndexOf(data[0]);
-                    if (temp != -1)
+                    data = localData.ToLower().Split('\t');
+                    int index = InOutlookList.IndexOf(data[0]);
+                    if (index != -1)
                     {
-                        string currentEntryID = InOutlookList[temp].ToString();
+                        string currentEntryID = InOutlookList[index].ToString();
                         currentHashString = getHashString(currentEntryID);
                         if (data[1] != currentHashString)
                         {
-                            processedList.Add(web.ToLower());
+                            processedList.Add(localData.ToLower());
                             tempList.Add(currentEntryID + '\t' + currentHashString);
                             if (!(clsSetting.CurrentTaskList.Contains(currentEntryID + '\t' + clsUtility.OP_EDIT)))
                             {
@@ -1042,13 +1042,13 @@ namespace Mobile_Sync
                     }
 
                 }
-                foreach (string var in processedList)
+                foreach (string entry in processedList)
                 {
-                    clsSetting.LocalTaskList.Remove(var);
+                    clsSetting.LocalTaskList.Remove(entry);
                 }
-                foreach (string var in tempList)
+                foreach (string entry in tempList)
                 {
-                    clsSetting.LocalTaskList.Add(var);
+                    clsSetting.LocalTaskList.Add(entry);
                 }
                 clsSetting.Update();
             }
