@@ -487,21 +487,20 @@ namespace Mobile_Sync
 
         private String ackXML()
         {
-            StringBuilder add_Edit_Delete_Sb = null;
-            add_Edit_Delete_Sb = new StringBuilder();
-            add_Edit_Delete_Sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-            add_Edit_Delete_Sb.Append("<events>");
+            StringBuilder sb = new StringBuilder();
+            sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+            sb.Append("<events>");
             foreach (String str in clsSetting.PoomUploadAcknoledgeList)
             {
                 String[] temp = str.Split('\t');
-                add_Edit_Delete_Sb.Append("<event>");
-                add_Edit_Delete_Sb.Append("<TID>" + temp[0] + "</TID>");
-                add_Edit_Delete_Sb.Append("<MRID>" + temp[1] + "</MRID>");
-                add_Edit_Delete_Sb.Append("<ACTION>" + temp[2] + "</ACTION>");
-                add_Edit_Delete_Sb.Append("</event>");
+                sb.Append("<event>");
+                sb.Append("<TID>" + temp[0] + "</TID>");
+                sb.Append("<MRID>" + temp[1] + "</MRID>");
+                sb.Append("<ACTION>" + temp[2] + "</ACTION>");
+                sb.Append("</event>");
             }
-            add_Edit_Delete_Sb.Append("</events>");
-            return add_Edit_Delete_Sb.ToString();
+            sb.Append("</events>");
+            return sb.ToString();
         }
         #endregion
 
