@@ -60,8 +60,9 @@ namespace MobileSync.Tests
             empty.Prefixes.Add(Prefix);
             empty.Start();
             empty.BeginGetContext(result => empty.EndGetContext(result).Response.Close(), null);
-            Assert.False(new clsHTTP().Login("demo", "secret"));
+            bool loggedIn = new clsHTTP().Login("demo", "secret");
             empty.Stop();
+            Assert.False(loggedIn);
         }
 
         [Fact]
